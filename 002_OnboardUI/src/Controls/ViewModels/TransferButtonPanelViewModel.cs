@@ -1,0 +1,238 @@
+using System;
+using System.Windows.Input;
+using System.Threading;
+using GalaSoft.MvvmLight.Messaging;
+using Onboard.UI.Lib.Commands;
+using Onboard.UI.Views;
+using System.Windows;
+using MeldaRix.Sync.MigrationEngine;
+using Onboard.UI.ViewModels;
+using Onboard.UI.Services;
+using Onboard.UI.Messages;
+using Unity;
+using Onboard.UI.Resources;
+
+namespace Onboard.UI.Controls.ViewModels
+{
+    /// <summary>
+    /// Drives the cancel and pause buttons and shows the throttling countdown that Governor's
+    /// kill-switch events start and stop.
+    /// </summary>
+    public class TransferButtonPanelViewModel : BaseViewModel
+    {
+        private string _errorMessage = string.Empty;
+        CancellationTokenSource _cancellationToken;
+        PauseTokenSource _pauseToken;
+        private System.Windows.Threading.DispatcherTimer timer;
+
+        private bool _isInProgress;
+        public bool IsInProgress
+        {
+            get
+            {
+                return _isInProgress;
+            }
+            set
+            {
+                _isInProgress = value;
+                OnPropertyChanged(nameof(IsInProgress));
+            }
+        }
+
+        private bool _isPaused;
+        public bool IsPaused
+        {
+            get
+            {
+                return _isPaused;
+            }
+            set
+            {
+                _isPaused = value;
+                OnPropertyChanged(nameof(IsPaused));
+            }
+        }
+
+        private bool _isKillSwitched;
+        public bool IsKillSwitched
+        {
+            get
+            {
+                return _isKillSwitched;
+            }
+            set
+            {
+                _isKillSwitched = value;
+                OnPropertyChanged(nameof(IsKillSwitched));
+            }
+        }
+
+        public string ErrorMessage
+        {
+            get
+            {
+                return _errorMessage;
+            }
+            set
+            {
+                _errorMessage = value;
+                OnPropertyChanged(nameof(ErrorMessage));
+            }
+        }
+
+        private string _retryCountDown;
+        public string RetryCountDown
+        {
+            get
+            {
+                return _retryCountDown;
+            }
+            set
+            {
+                _retryCountDown = value;
+                OnPropertyChanged(nameof(RetryCountDown));
+            }
+        }
+
+        public int RetryAttempts { get; set; }
+
+        public ICommand CancelTransferCommand { get; set; }
+
+        public ICommand PauseTransferCommand { get; set; }
+
+
+        /// <summary>
+        /// Constructor. 
+        /// </summary>
+        public TransferButtonPanelViewModel(CancellationTokenSource cancellationToken, PauseTokenSource pauseToken, MessagingService messagingService)
+            : base(messagingService)
+        {
+            _isPaused = false;
+            _isKillSwitched = false; 
+            _cancellationToken = cancellationToken;
+            _pauseToken = pauseToken;
+            // Governor receives the same token that CancelTransfer cancels, so cancelling here
+            // also reaches it.
+            Governor.CancellationToken = cancellationToken.Token;
+            // These handlers stay attached to Governor's events with no unsubscribe, so this
+            // instance is kept alive by them.
+            Governor.RaiseKillSwitchEvent += HandleKillSwitchEvent;
+            Governor.RaiseResumeKillSwitchEvent += HandleResumeKillSwitchEvent;
+            CancelTransferCommand = new DelegateCommand(CancelTransfer, CanCancelTransfer);
+            PauseTransferCommand = new DelegateCommand(PauseTransfer);
+            IsInProgress = true;
+            Messenger.Default.Register<TransferProcessMessage>(this, ReceiveTransferProcessMessage);
+        }
+
+        protected void CancelTransfer(object obj)
+        {
+            DialogBox cancelConfirmationMsgBox = new DialogBox(DialogType.Warning, AppResources.Cancel, AppResources.AreYouSureYouWantToCancel, AppResources.YesText, true, AppResources.NoText, true);
+            var cancelCdecision = cancelConfirmationMsgBox.ShowDialog();
+            if (!(cancelCdecision.HasValue && cancelCdecision.Value))
+            {
+                return;
+            }
+            Logger.WriteInfoLog("User cancelled transfer.");
+            // Any pause is cleared after cancelling so a worker blocked on the pause token can
+            // move on and observe the cancellation.
+            _cancellationToken.Cancel();
+
+            if (_pauseToken.IsPaused)
+            {
+                _pauseToken.IsPaused = false;
+            }
+        }
+
+        protected bool CanCancelTransfer(object obj)
+        {
+            return !_cancellationToken.IsCancellationRequested;
+        }
+
+        /// <summary>
+        /// Toggles pause state; the kill-switch handlers also call this, relying on the current
+        /// state to pick the direction.
+        /// </summary>
+        protected void PauseTransfer(object obj)
+        {
+            if (!_pauseToken.IsPaused)
+            {
+                _pauseToken.IsPaused = IsPaused = true;
+                _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStati.Paused));
+            }
+            else
+            {
+                _pauseToken.IsPaused = IsPaused = false;
+                _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStati.Resumed));
+            }
+        }
+
+        /// <summary>
+        /// Repeated throttle events while one is already active are ignored, so only the first
+        /// pauses the transfer and counts as an attempt.
+        /// </summary>
+        private void HandleKillSwitchEvent(object sender, KillSwitchEventArgs e)
+        {
+            if (IsKillSwitched)
+            {
+                return;
+            }
+
+            IsKillSwitched = true;
+            IsInProgress = false;
+            // Since IsKillSwitched was false, this normally pauses; if the user had already
+            // paused, it resumes instead.
+            PauseTransfer(null);
+            RetryAttempts++;
+            ErrorMessage = String.Format(AppResources.KillSwitchMessage, RetryAttempts);
+            TimeSpan time = TimeSpan.FromSeconds(e.WaitTime);
+
+            // Ticks every second on the UI dispatcher, so the countdown can update bound
+            // properties directly. For a 3-second wait it shows 3, 2, 1, 0 seconds, then stops.
+            timer = new System.Windows.Threading.DispatcherTimer(new TimeSpan(0, 0, 1), System.Windows.Threading.DispatcherPriority.Normal, delegate
+            {
+                // The "c" format gives a constant form such as 00:00:03.
+                RetryCountDown = AppResources.KillSwitchResume + time.ToString("c");
+
+                if (time == TimeSpan.Zero)
+                {
+                    this.timer.Stop();
+                }
+                time = time.Add(TimeSpan.FromSeconds(-1));
+
+            }, Application.Current.Dispatcher);
+
+            this.timer.Start();
+        }
+
+        /// <summary>
+        /// Resumes by toggling the pause; this assumes the transfer is still paused from the
+        /// kill-switch handler.
+        /// </summary>
+        private void HandleResumeKillSwitchEvent(object sender, KillSwitchEventArgs e)
+        {
+            IsKillSwitched = false;
+            IsInProgress = true;
+            PauseTransfer(null);
+            ErrorMessage = string.Empty;
+            if(timer!=null)
+            {
+            timer.Stop(); }
+            RetryCountDown = string.Empty;
+        }
+
+        private void ReceiveTransferProcessMessage(TransferProcessMessage action)
+        {
+            switch (action.TransferProcessStatus)
+            {
+                case TransferProcessStati.Started:
+                    IsInProgress = true;
+                    break;
+                case TransferProcessStati.Cancelled:
+                    IsInProgress = false;
+                    break;
+                default:
+                    break;
+            }
+        }
+    }
+}

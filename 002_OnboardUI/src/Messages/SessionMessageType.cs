@@ -1,0 +1,11 @@
+namespace Onboard.UI.Messages
+{
+    /// <summary>
+    /// Session outcomes broadcast to listeners.
+    /// </summary>
+    public enum SessionMessageType
+    {
+        LoginSucceeded,
+        LogoutSucceeded
+    }
+}

@@ -1,0 +1,12 @@
+namespace Onboard.UI.Messages
+{
+    /// <summary>
+    /// Steps in configuring a transfer, listed in order.
+    /// </summary>
+    public enum TransferConfigState
+    {
+        ChooseTransferType,
+        PathSet,
+        Summary
+    }
+}

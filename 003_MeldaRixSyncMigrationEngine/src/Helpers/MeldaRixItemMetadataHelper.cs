@@ -1,0 +1,35 @@
+using MeldaRix.Api.Client;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace MeldaRix.Sync.MigrationEngine.Helpers
+{
+    /// <summary>
+    /// Reads owner and creation time from the local item and uploads them as custom metadata on the
+    /// cloud item.
+    /// </summary>
+    public static class MeldaRixItemMetadataHelper
+    {
+        public static async Task SendMetadataToMeldarixAsync(IMeldaRixClient meldaRixApiClient, string fileOrFolderPath, System.Uri sfFolderUrl, bool isFolder, CancellationToken cancellationToken)
+        {
+            // Directory.GetAccessControl is used for files as well as folders, so the ACL read
+            // does not depend on isFolder.
+            DirectorySecurity folderSecurity = System.IO.Directory.GetAccessControl(fileOrFolderPath);
+            // Create a dictionary that has the metadata properties that need to be uploaded against a folder
+            Dictionary<string, string> folderMetadataMap = new Dictionary<string, string>();
+            // Translating the owner SID to an NTAccount throws if the SID cannot be mapped to an
+            // account name.
+            folderMetadataMap.Add("CreatedBy", folderSecurity.GetOwner(typeof(SecurityIdentifier)).Translate(typeof(NTAccount)).ToString());
+            // The creation time is written with the current culture's default format, so the
+            // stored text depends on the machine's locale.
+            folderMetadataMap.Add("CreationTime", isFolder ? System.IO.Directory.GetCreationTime(fileOrFolderPath).ToString() : System.IO.File.GetCreationTime(fileOrFolderPath).ToString());
+
+            // Call the MeldaRix api to update custom metadata against the item using the map
+            await MeldaRixApiHelper.SendMetadataToMeldarixAsync(meldaRixApiClient, sfFolderUrl, folderMetadataMap, cancellationToken);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
+{
+    /// <summary>
+    /// Kind of account that a permission applies to.
+    /// </summary>
+    public enum AccountType
+    {
+        User,
+        Group
+    }
+}
