@@ -1,7 +1,6 @@
 using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Extensions;
-using MeldaRix.Api.Client.FileSystem;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Requests;
 using MeldaRix.Sync.MigrationEngine.Extensions;

@@ -16,7 +16,6 @@ using MeldaRix.Sync.MigrationEngine.Helpers;
 using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Sync.MigrationEngine.PermissionMigration.EventExport;
-using MeldaRix.Api.Client.Transfer;
 
 namespace MeldaRix.Sync.MigrationEngine
 {

@@ -3,8 +3,6 @@ using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Enums;
 using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Extensions;
-using MeldaRix.Api.Client.Extensions.Tasks;
-using MeldaRix.Api.Client.Logging;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Requests;
 using MeldaRix.Api.Client.Security.Authentication.OAuth2;

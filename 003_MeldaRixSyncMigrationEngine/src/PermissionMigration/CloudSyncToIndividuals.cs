@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using MeldaRix.Api.Client;
-using MeldaRix.Api.Client.Credentials;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Security.Authentication.OAuth2;
 using MeldaRix.Sync.MigrationEngine.Extensions;

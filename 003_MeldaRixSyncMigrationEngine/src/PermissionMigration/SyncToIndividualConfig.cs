@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Threading;
 using MeldaRix.Api.Client;
-using MeldaRix.Api.Client.Logging;
 using MeldaRix.Sync.MigrationEngine.Source;
 using MeldaRix.Sync.MigrationEngine.Helpers;
 

@@ -1,6 +1,5 @@
 using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Exceptions;
-using MeldaRix.Api.Client.FileSystem;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Sync.MigrationEngine.Helpers;
