@@ -1,4 +1,3 @@
-using MeldaRix.Sync.MigrationEngine.Auth;
 using System.Net;
 using Microsoft.Win32;
 

@@ -2,13 +2,11 @@ using MeldaRix.Sync.MigrationEngine.Cache;
 using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Models;
-using MeldaRix.Sync.MigrationEngine.Enums;
 using MeldaRix.Sync.MigrationEngine.Exceptions;
 using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Sync.MigrationEngine.Helpers;
 using MeldaRix.Sync.MigrationEngine.PermissionMigration;
 using MeldaRix.Sync.MigrationEngine.Source;
-using MeldaRix.Sync.MigrationEngine.Tracking;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -473,7 +471,7 @@ namespace MeldaRix.Sync.MigrationEngine
             {
                 bool isValidFile = true;
 
-                if (newItem.FileType == SourceType.FileSystem)
+                if (newItem.FileType == FileType.DiskFile)
                 {
                     string fileExtension = Path.GetExtension(newItem.Name);
                     if (_transferDetail.FileTypesToIgnoreForTransfer.Contains(fileExtension))
@@ -487,7 +485,7 @@ namespace MeldaRix.Sync.MigrationEngine
                 {
                     // Date filters apply only to file-system sources here; the other source types
                     // are queued without them.
-                    if (newItem.FileType != SourceType.FileSystem || ShouldUploadNewFile(newItem))
+                    if (newItem.FileType != FileType.DiskFile || ShouldUploadNewFile(newItem))
                     {
                         await _fileUploadBuffer.SendAsync(new NewFileDifference() { SourceFile = newItem, MeldaRixParent = result.SfFolder, SourceParent = sourceFolder }, _cancellationToken);
 
@@ -576,7 +574,7 @@ namespace MeldaRix.Sync.MigrationEngine
             {
                 bool isValidFile = true;
 
-                if (newItem.SourceFile.FileType == SourceType.FileSystem)
+                if (newItem.SourceFile.FileType == FileType.DiskFile)
                 {
                     string fileExtension = Path.GetExtension(newItem.SourceFile.Name);
                     if (_transferDetail.FileTypesToIgnoreForTransfer.Contains(fileExtension))
@@ -627,7 +625,7 @@ namespace MeldaRix.Sync.MigrationEngine
             {
                 // Permissions are applied to every file-system folder; for other source types the
                 // root (no parent) is skipped.
-                if (folder.FolderType == SourceType.FileSystem || folder.Parent != null)
+                if (folder.FolderType == FolderType.DiskFolder || folder.Parent != null)
                 {
                     await AddPeopleToFolder(false, folder, sfFolder.url);
                 }

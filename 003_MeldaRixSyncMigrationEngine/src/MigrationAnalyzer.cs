@@ -9,13 +9,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
-using MeldaRix.Sync.MigrationEngine.Auth;
 using System.Runtime.ExceptionServices;
 using System.IO;
 using MeldaRix.Sync.MigrationEngine.Helpers;
 using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Api.Client.Exceptions;
-using MeldaRix.Sync.MigrationEngine.PermissionMigration.EventExport;
 
 namespace MeldaRix.Sync.MigrationEngine
 {
@@ -447,7 +445,7 @@ namespace MeldaRix.Sync.MigrationEngine
             _transferDetail.AddFileType(extension);
 
             // Read access is checked only for local file-system files.
-            if (file.FileType == FileType.FileSystemFile && FileAccessibilityHelper.GetFileReadAccess(file.DisplayName) != FileAccessibility.CanRead)
+            if (file.FileType == FileType.DiskFile && FileAccessibilityHelper.GetFileReadAccess(file.DisplayName) != FileReadAccess.Readable)
             {
                 _transferDetail.FilesNotAccessible.Add(LongFilePathHelper.RemoveLongFilePathPrefix(file.DisplayName));
             }

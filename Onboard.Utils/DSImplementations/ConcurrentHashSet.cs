@@ -26,6 +26,16 @@ namespace Onboard.Utils.DSImplementations
             return _items.TryAdd(item, 0);
         }
 
+        public bool Contains(T item)
+        {
+            return _items.ContainsKey(item);
+        }
+
+        public int Count
+        {
+            get { return _items.Count; }
+        }
+
         public IEnumerator<T> GetEnumerator()
         {
             return _items.Keys.GetEnumerator();

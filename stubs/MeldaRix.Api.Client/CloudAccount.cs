@@ -365,6 +365,37 @@ namespace MeldaRix.Api.Client
             return GroupModel(GetGroup(url), baseUri);
         }
 
+        /// <summary>
+        /// The item's own access controls, then those it inherits from its parents and has not had removed.
+        /// </summary>
+        public List<AccessControl> AccessControlsOf(StoredItem item)
+        {
+            var accessControls = item.AccessControls.Select(a => CopyOf(a, false)).ToList();
+            if (item.ParentId != null)
+            {
+                accessControls.AddRange(AccessControlsOf(_items[item.ParentId])
+                    .Where(a => !item.RemovedInheritedPrincipalIds.Contains(a.Id) && accessControls.All(own => own.Id != a.Id))
+                    .Select(a => CopyOf(a, true)));
+            }
+            return accessControls;
+        }
+
+        private static AccessControl CopyOf(AccessControl accessControl, bool inherited)
+        {
+            return new AccessControl
+            {
+                Id = accessControl.Id,
+                url = accessControl.url,
+                Principal = accessControl.Principal,
+                CanView = accessControl.CanView,
+                CanDownload = accessControl.CanDownload,
+                CanUpload = accessControl.CanUpload,
+                CanDelete = accessControl.CanDelete,
+                CanManagePermissions = accessControl.CanManagePermissions,
+                IsInherited = inherited
+            };
+        }
+
         #endregion
 
         public class StoredItem
@@ -381,6 +412,7 @@ namespace MeldaRix.Api.Client
             public string Hash;
             public List<Metadata> Metadata = new List<Metadata>();
             public List<AccessControl> AccessControls = new List<AccessControl>();
+            public HashSet<string> RemovedInheritedPrincipalIds = new HashSet<string>();
         }
 
         public class StoredUser

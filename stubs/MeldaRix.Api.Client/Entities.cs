@@ -281,6 +281,34 @@ namespace MeldaRix.Api.Client.Entities
                 return stored;
             });
         }
+
+        /// <summary>
+        /// The access controls that apply to the item, those it inherits included.
+        /// </summary>
+        public IQuery<ODataFeed<AccessControl>> GetByItem(Uri url)
+        {
+            return Query(r => new ODataFeed<AccessControl> { url = new Uri(url + "/AccessControls"), Feed = r.Account.AccessControlsOf(r.Account.GetItem(url, r.User)) });
+        }
+
+        /// <summary>
+        /// Removes the principal's access to the item: its own grant, or else the one it inherits.
+        /// </summary>
+        public IQuery DeleteByItem(Uri url, string principalId)
+        {
+            return (IQuery)Query(r =>
+            {
+                CloudAccount.StoredItem item = r.Account.GetItem(url, r.User);
+                if (item.AccessControls.RemoveAll(a => a.Id == principalId) == 0)
+                {
+                    if (!r.Account.AccessControlsOf(item).Any(a => a.Id == principalId))
+                    {
+                        throw CloudAccount.NotFound("Access control");
+                    }
+                    item.RemovedInheritedPrincipalIds.Add(principalId);
+                }
+                return true;
+            });
+        }
     }
 
     public class SessionsEntity : Entity

@@ -159,6 +159,7 @@ namespace MeldaRix.Api.Client.Models
         public bool? CanUpload { get; set; }
         public bool? CanDelete { get; set; }
         public bool? CanManagePermissions { get; set; }
+        public bool? IsInherited { get; set; }
     }
 }
 

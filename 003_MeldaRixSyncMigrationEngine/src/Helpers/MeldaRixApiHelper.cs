@@ -194,6 +194,19 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
             }
         }
 
+        /// <summary>
+        /// Removes the access controls the folder inherits from its parents, so that only those applied to it
+        /// afterwards count.
+        /// </summary>
+        public static async Task DeleteInheritedPermissions(IMeldaRixClient meldaRixClient, Uri folderUri, CancellationToken cancellationToken)
+        {
+            ODataFeed<AccessControl> accessControls = await meldaRixClient.AccessControls.GetByItem(folderUri).ExecuteAsync(cancellationToken);
+            foreach (AccessControl accessControl in accessControls.Feed.Where(a => a.IsInherited == true))
+            {
+                await meldaRixClient.AccessControls.DeleteByItem(folderUri, accessControl.Principal.Id).ExecuteAsync(cancellationToken);
+            }
+        }
+
         public async static Task<Folder> GetSubFolderWithName(IMeldaRixClient meldaRixClient, Folder sfParentFolder, string subFolderName, CancellationToken cancellationToken = default(CancellationToken))
         {
             return await GetSubFolderWithName(meldaRixClient, sfParentFolder.url, subFolderName, cancellationToken);

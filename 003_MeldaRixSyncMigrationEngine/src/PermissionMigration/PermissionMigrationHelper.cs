@@ -8,7 +8,6 @@ using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Api.Client.Models;
-using MeldaRix.Sync.MigrationEngine.AppConfig;
 using MeldaRix.Sync.MigrationEngine.Helpers;
 using Item = MeldaRix.Api.Client.Models.Item;
 using User = MeldaRix.Api.Client.Models.User;
