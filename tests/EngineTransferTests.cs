@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
+using MeldaRix.Api.Client;
+using MeldaRix.Api.Client.Models;
+using MeldaRix.Sync.MigrationEngine;
+using MeldaRix.Sync.MigrationEngine.Source;
+using Xunit;
+using File = System.IO.File;
+
+namespace Onboard.Tests
+{
+    /// <summary>
+    /// Data-only transfers through MeldaRixSync and MigrationAnalyzer into the stand-in, configured as UploadViewModel
+    /// configures them.
+    /// </summary>
+    public class EngineTransferTests
+    {
+        private const int BigFileSize = 8 * 1024 * 1024 + 3;
+
+        private readonly string _root = Path.Combine(TestCloud.NewTempFolder(), "Src");
+        private readonly string _logKey = Guid.NewGuid().ToString("N");
+
+        public EngineTransferTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_root, "sub", "deeper"));
+            File.WriteAllText(Path.Combine(_root, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(_root, "empty.txt"), string.Empty);
+            var big = new byte[BigFileSize];
+            new Random(7).NextBytes(big);
+            File.WriteAllBytes(Path.Combine(_root, "sub", "big.bin"), big);
+            File.WriteAllText(Path.Combine(_root, "sub", "deeper", "c.log"), "gamma");
+            Logger.InitializeTransferLogger(_logKey, "Src");
+        }
+
+        [Fact]
+        public async Task DataOnlyTransferMovesTheWholeTree()
+        {
+            ThrottledMeldaRixClient client = await TestCloud.SignInAsync();
+
+            TransferDetail detail = await TransferAsync(client, await HomeAsync(client));
+
+            var src = await ChildrenAsync(client, await HomeAsync(client), "Src");
+            AssertSameFile("a.txt", src);
+            AssertSameFile("empty.txt", src);
+            var sub = await ChildrenAsync(client, src["sub"].url);
+            AssertSameFile(Path.Combine("sub", "big.bin"), sub);
+            AssertSameFile(Path.Combine("sub", "deeper", "c.log"), await ChildrenAsync(client, sub["deeper"].url));
+            Assert.Equal(4, detail.TotalFilesUploaded);
+            Assert.Equal(0, detail.TotalFileUploadsFailed);
+            Assert.Equal(5 + BigFileSize + 5, detail.TotalFileSizeUploaded);
+            string[] transferred = File.ReadAllLines(Logger.GetTransferedListLogFilePath(_logKey, "Src"));
+            Assert.Equal(4, transferred.Length);
+            Assert.Contains(transferred, line => line.EndsWith(Path.Combine(_root, "sub", "big.bin")));
+        }
+
+        [Fact]
+        public async Task ReRunsUploadOnlyChangedFilesAndLeaveOutExcludedTypesAndOldFiles()
+        {
+            ThrottledMeldaRixClient client = await TestCloud.SignInAsync();
+            Uri home = await HomeAsync(client);
+            File.SetLastWriteTimeUtc(Path.Combine(_root, "a.txt"), new DateTime(2000, 1, 1));
+            Action<SyncConfig> filters = config =>
+            {
+                config.UseLowerModifiedDate = true;
+                config.LowerModifiedDate = new DateTime(2010, 1, 1);
+            };
+
+            TransferDetail first = await TransferAsync(client, home, filters, ".log");
+            TransferDetail second = await TransferAsync(client, home, filters, ".log");
+            File.WriteAllText(Path.Combine(_root, "empty.txt"), "now");
+            TransferDetail third = await TransferAsync(client, home, filters, ".log");
+
+            Assert.Equal(2, first.TotalFilesUploaded);
+            Assert.Equal(0, second.TotalFilesUploaded);
+            Assert.Equal(1, third.TotalFilesUploaded);
+            var src = await ChildrenAsync(client, home, "Src");
+            Assert.False(src.ContainsKey("a.txt"));
+            AssertSameFile("empty.txt", src);
+            var sub = await ChildrenAsync(client, src["sub"].url);
+            Assert.Empty(await ChildrenAsync(client, sub["deeper"].url));
+        }
+
+        [Fact]
+        public async Task AnalyzerCountsWhatWillBeTransferred()
+        {
+            ThrottledMeldaRixClient client = await TestCloud.SignInAsync();
+            TransferDetail detail = TransferDetail.GetEmptyInstance();
+            detail.FileTypesToIgnoreForTransfer.Add(".log");
+
+            await new MigrationAnalyzer(new PreAnalysisConfig
+            {
+                CancellationToken = CancellationToken.None,
+                RootDirectoryList = new List<ISourceFolder> { new TempSourceFolder(_root) },
+                SourceFolderInsideSFRoot = true,
+                MeldaRixClient = client,
+                TransferDetail = detail,
+                MeldaRixFolderUri = await HomeAsync(client),
+                FilesDiffOnly = false,
+                GenerateMissingSfAccountsMap = false
+            }).AnalyzeFileSystem();
+
+            Assert.Equal(3, detail.TotalFiles);
+            Assert.Equal(5 + BigFileSize, detail.TotalFileSize);
+            Assert.Equal(2, detail.TotalFolders);
+            Assert.Equal(new[] { ".bin", ".log", ".txt" }, detail.FileTypes.OrderBy(t => t));
+        }
+
+        [Fact]
+        public async Task PausedTransferWaitsAndCancelledOneLogsWhatItLeft()
+        {
+            var pause = new PauseTokenSource { IsPaused = true };
+            ThrottledMeldaRixClient client = await TestCloud.SignInAsync(pause.PauseToken);
+            var observer = new MeldaRixClient(client.BaseUri.ToString());
+            observer.AddOAuthCredentials(client.GetOAuthToken());
+            Uri home = await HomeAsync(observer);
+
+            Task<TransferDetail> paused = TransferAsync(client, home);
+            await Task.Delay(500);
+            Assert.False(paused.IsCompleted);
+            Assert.Empty(await ChildrenAsync(observer, home));
+            pause.IsPaused = false;
+            Assert.Equal(4, (await paused).TotalFilesUploaded);
+
+            pause.IsPaused = true;
+            var cancellation = new CancellationTokenSource();
+            Task<TransferDetail> cancelled = TransferAsync(client, home, token: cancellation.Token);
+            cancellation.Cancel();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
+            Assert.Contains(_root, File.ReadAllText(Logger.GetFailureLogFilePath(_logKey, "Src")));
+        }
+
+        private async Task<TransferDetail> TransferAsync(IMeldaRixClient client, Uri destination, Action<SyncConfig> configure = null, string ignoredType = null, CancellationToken token = default(CancellationToken))
+        {
+            TransferDetail detail = TransferDetail.GetEmptyInstance();
+            if (ignoredType != null)
+            {
+                detail.FileTypesToIgnoreForTransfer.Add(ignoredType);
+            }
+            var syncConfig = new SyncConfig
+            {
+                SourceFolderList = new List<ISourceFolder> { new TempSourceFolder(_root) },
+                MeldaRixRoot = destination,
+                CreateSourceFolderOnSF = true
+            };
+            configure?.Invoke(syncConfig);
+            await new MeldaRixSync(MeldaRixSync.ToolType.OnPrem, client, syncConfig, token, detail, uploaderConfiguration: new UploaderConfiguration())
+                .SyncDataToCurrentUserFolder();
+            return detail;
+        }
+
+        /// <summary>
+        /// The home folder's address by id, as UploadService.RetrieveMeldaRixFolderUri gives it.
+        /// </summary>
+        private static async Task<Uri> HomeAsync(IMeldaRixClient client)
+        {
+            Item home = await client.Items.Get().ExecuteAsync();
+            return client.Items.GetAlias(home.Id);
+        }
+
+        private static async Task<Dictionary<string, Item>> ChildrenAsync(IMeldaRixClient client, Uri folder, string childName = null)
+        {
+            Dictionary<string, Item> children = (await client.Items.GetChildren(folder).ExecuteAsync()).Feed.ToDictionary(i => i.Name);
+            return childName == null ? children : await ChildrenAsync(client, children[childName].url);
+        }
+
+        private void AssertSameFile(string relativePath, Dictionary<string, Item> cloudFolder)
+        {
+            byte[] bytes = File.ReadAllBytes(Path.Combine(_root, relativePath));
+            var file = (MeldaRix.Api.Client.Models.File)cloudFolder[Path.GetFileName(relativePath)];
+            Assert.Equal(bytes.LongLength, file.FileSizeBytes);
+            using (MD5 md5 = MD5.Create())
+            {
+                Assert.Equal(BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", string.Empty).ToLowerInvariant(), file.Hash);
+            }
+        }
+    }
+}
