@@ -23,6 +23,7 @@ using Onboard.UI.ViewModels;
 using Onboard.UI.Views;
 using Onboard.Utils;
 using MeldaRix.Sync.MigrationEngine;
+using MeldaRix.Sync.MigrationEngine.Helpers;
 using Unity;
 using Unity.Lifetime;
 
@@ -245,7 +246,7 @@ namespace Onboard.UI
                 Helpers.Environment? lastSelectedEnv = EnvironmentManager.GetLastSelectedEnv();
                 // This reduces to the last selected environment if one was stored, otherwise Prod.
                 // Auto-started runs never show the server dialog and skip the null check below.
-                EnvironmentManager.SetEnvironment((lastSelectedEnv != null) ? ((lastSelectedEnv != null) ? lastSelectedEnv.GetValueOrDefault() : Helpers.Environment.Prod) : Helpers.Environment.Prod);
+                EnvironmentManager.SetEnvironment((lastSelectedEnv != null) ? ((lastSelectedEnv != null) ? lastSelectedEnv.GetValueOrDefault() : Helpers.Environment.Live) : Helpers.Environment.Live);
             }
             else
             {

@@ -16,6 +16,7 @@ namespace MeldaRix.Api.Client.Security.Authentication.OAuth2
         public string ApplicationControlPlane { get; set; }
     }
 
+    [Serializable]
     public class OAuthToken
     {
         public string AccessToken { get; set; }

@@ -1,6 +1,7 @@
 using MeldaRix.Sync.MigrationEngine;
 using System;
 using Onboard.Utils;
+using Onboard.UI.Resources;
 
 namespace Onboard.UI.Helpers
 {

@@ -7,6 +7,10 @@ namespace Onboard.UI.Messages
     {
         ChooseTransferType,
         PathSet,
-        Summary
+        Summary,
+        /// <summary>
+        /// No step applies, e.g. for a user who may not start transfers.
+        /// </summary>
+        Invalid
     }
 }

@@ -1,4 +1,3 @@
-using Citrix.ContentCollaboration.Libraries.FluentFlags;
 
 namespace Onboard.UI.Models
 {

@@ -19,5 +19,11 @@ namespace Onboard.UI.Resources
         /// </summary>
         public const string AppId = "8A7109FB-CE8C-4ADA-84A7-2A499AF86459";
         public const string ItemNotFoundString = "Item not found";
+
+        /// <summary>
+        /// The OAuth client of the selected environment, set by EnvironmentManager.
+        /// </summary>
+        public static string OAuthClientId { get; set; }
+        public static string OAuthClientSecret { get; set; }
     }
 }

@@ -112,6 +112,10 @@ namespace Onboard.UI.Scheduler
     public enum UploadJobType
     {
         Scheduled,
-        DirectStart
+        DirectStart,
+        /// <summary>
+        /// A job whose type is not known; it cannot be restarted.
+        /// </summary>
+        Unknown
     }
 }

@@ -20,7 +20,6 @@ using Onboard.UI.Messages;
 using Onboard.UI.Models;
 using Onboard.UI.Resources;
 using Onboard.UI.Scheduler;
-using Onboard.UI.Utils.Helpers;
 using Onboard.UI.ViewModels;
 using Unity;
 using SystemThread = System.Threading;
@@ -167,7 +166,7 @@ namespace Onboard.UI.Services
             {
                 // A 429 response raises the kill switch with 300 before logging, so other work
                 // backs off as well as this sign-in.
-                if (ex.Code == System.Net.HttpStatusCode.TooManyRequests)
+                if (ex.Code == (System.Net.HttpStatusCode)429)
                     Governor.RaiseKillSwitch(new KillSwitchEventArgs(ex.Message, 300));
                 await Logger.WriteAppLog($"[ConfigureClientWithAuthCode] error: {ex}");
             }
@@ -190,7 +189,7 @@ namespace Onboard.UI.Services
             }
             catch (ODataException ex)
             {
-                if (ex.Code == System.Net.HttpStatusCode.TooManyRequests)
+                if (ex.Code == (System.Net.HttpStatusCode)429)
                     Governor.RaiseKillSwitch(new KillSwitchEventArgs(ex.Message, 300));
                 // The log tag is the same as in the auth-code method, so both paths log under that
                 // name.

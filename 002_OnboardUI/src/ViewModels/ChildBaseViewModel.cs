@@ -1,7 +1,7 @@
 using Onboard.UI.Lib.Commands;
 using Onboard.UI.Messages;
 using Onboard.UI.Services;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Sync.MigrationEngine;
 using System.Windows.Input;
 

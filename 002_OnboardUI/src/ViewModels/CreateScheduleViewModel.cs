@@ -14,7 +14,7 @@ using Onboard.UI.Views;
 using System.Collections.ObjectModel;
 using MeldaRix.Sync.MigrationEngine;
 using System.Windows;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 
 namespace Onboard.UI.ViewModels
 {

@@ -1,4 +1,3 @@
-using Citrix.ContentCollaboration.Libraries.FluentFlags;
 using GalaSoft.MvvmLight.Messaging;
 using Onboard.UI.FeatureFlags.Interfaces;
 using Onboard.UI.Helpers;
@@ -7,10 +6,11 @@ using Onboard.UI.Messages;
 using Onboard.UI.Resources;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
-using Onboard.UI.Services.UploadService;
+using static Onboard.UI.Services.UploadService;
 using Onboard.UI.Views;
 using Onboard.Utils;
 using MeldaRix.Sync.MigrationEngine;
+using MeldaRix.Sync.MigrationEngine.Helpers;
 using System;
 using System.Collections.Specialized;
 using System.Diagnostics;

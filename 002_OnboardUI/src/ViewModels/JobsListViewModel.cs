@@ -5,7 +5,7 @@ using Onboard.UI.Resources;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
 using Onboard.UI.Views;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Sync.MigrationEngine;
 using MeldaRix.Sync.MigrationEngine.Source;
 using GalaSoft.MvvmLight.Messaging;

@@ -3,7 +3,7 @@ using Onboard.UI.Messages;
 using Onboard.UI.Resources;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Sync.MigrationEngine;
 using Unity;
 using Unity.Lifetime;

@@ -8,7 +8,7 @@ using Onboard.UI.Controls.ViewModels;
 using System.Collections.Generic;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Views;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using Onboard.UI.Lib.Commands;
 
 namespace Onboard.UI.ViewModels

@@ -362,7 +362,7 @@ namespace Onboard.UI.ViewModels
 
             // Jobs other than standard migration need AD credentials, and jobs saved without them
             // get credentials set up before they restart.
-            if (_uploadJob.MigrationType != Onboard.UI.Scheduler.MigrationType.StandardMigration)
+            if (_uploadJob.MigrationType != Onboard.UI.Scheduler.MigrationType.DataOnly)
             {
                 HandleADAuthentication();
             }

@@ -23,9 +23,7 @@ using Logger = MeldaRix.Sync.MigrationEngine.Logger;
 
 using System.Linq;
 using MeldaRix.Sync.MigrationEngine.Source;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using MeldaRix.Sync.MigrationEngine.RetryStep;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using Onboard.Utils;
 using System.Windows;
 
@@ -314,7 +312,7 @@ namespace Onboard.UI.ViewModels
                 Logger.WriteAppLog("[HandleEditExcludedTypesListCommand] nothing to show").Forget();
 
                 DialogBox info = new DialogBox(DialogType.Info,
-                    AppResources.NoFilesFound, AppResources.NoFileToTransfer, "OK", false, showHelp: true);
+                    AppResources.NoFilesFound, AppResources.NoFileToTransfer, "OK", false, defaultResult: true);
                 info.ShowDialog();
                 return;
             }
@@ -485,9 +483,9 @@ namespace Onboard.UI.ViewModels
             MigrationType = migrationType.GetDescription();
             // A personal-folders destination is reported as invalid, and only that type shows the
             // accounts/groups conflict view.
-            IsDestinationValid = migrationType != Models.MigrationType.WithOwnershipToPersonalFolders;
+            IsDestinationValid = migrationType != Scheduler.MigrationType.WithOwnershipToPersonalFolders;
 
-            AccountsGroupsConflictViewVisible =  (transferJobConfigVM.MigrationType == Models.MigrationType.WithOwnershipToPersonalFolders);
+            AccountsGroupsConflictViewVisible =  (transferJobConfigVM.MigrationType == Scheduler.MigrationType.WithOwnershipToPersonalFolders);
             // The conflict flag starts as true until StartAnalysis sets it from the scan result.
             AccountsGroupsConflictExists = true;
 
@@ -739,8 +737,8 @@ namespace Onboard.UI.ViewModels
 
             switch (configVM.MigrationType)
             {
-                case Models.MigrationType.WithOwnershipToPersonalFolders:
-                case Models.MigrationType.WithOwnershipToSharedFolders:
+                case Scheduler.MigrationType.WithOwnershipToPersonalFolders:
+                case Scheduler.MigrationType.WithOwnershipToSharedFolders:
                     // Just use the destination folder
                     return UploadService.Uploader.RetrieveMeldaRixFolderUri(UploadService.Uploader.DestinationId);
 

@@ -8,7 +8,7 @@ using Onboard.UI.Scheduler;
 using Onboard.UI.Models;
 using System.Windows.Input;
 using Onboard.UI.Views;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Sync.MigrationEngine;
 using System.Windows;
 using System.Linq;

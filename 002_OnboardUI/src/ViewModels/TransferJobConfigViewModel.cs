@@ -10,10 +10,9 @@ using Onboard.UI.Models;
 using Onboard.UI.Resources;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
-using Onboard.UI.Services.Interfaces;
 using Onboard.UI.Views;
 using Onboard.Utils;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Api.Client;
 using MeldaRix.Sync.MigrationEngine;
 using MeldaRix.Sync.MigrationEngine.PermissionMigration;
@@ -279,7 +278,7 @@ namespace Onboard.UI.ViewModels
         {
             // Users who are not admins get the Invalid state, so the welcome step is never shown
             // to them.
-            TransferConfigState state = UploadService.Uploader.IsUserAdmin ? TransferConfigState.WelcomeSet : TransferConfigState.Invalid;
+            TransferConfigState state = UploadService.Uploader.IsUserAdmin ? TransferConfigState.ChooseTransferType : TransferConfigState.Invalid;
             _messagingService.SendMessage(new TransferConfigStateUpdateMessage { TransferConfigState = state, ClearOldData = true });
         }
 

@@ -3,8 +3,6 @@ using Onboard.UI.Messages;
 using Onboard.UI.Resources;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
-using Onboard.UI.Services.AuthenticationService;
-using Onboard.UI.Services.Interfaces;
 using Onboard.UI.Views;
 using Onboard.Utils;
 using MeldaRix.Pendo.Client.Models;
@@ -54,7 +52,7 @@ namespace Onboard.UI.ViewModels
         /// </summary>
         private void HandleTransferConfigStateUpdate(TransferConfigStateUpdateMessage message)
         {
-            if (message.TransferConfigState != TransferConfigState.WelcomeSet)
+            if (message.TransferConfigState != TransferConfigState.ChooseTransferType)
             {
                 return;
             }

@@ -186,7 +186,7 @@ namespace Onboard.UI.ViewModels
         /// </summary>
         private async void ReceiveSessionMessage(SessionMessage message)
         {
-            if (message.SessionMessageType == SessionMessageType.Login)
+            if (message.SessionMessageType == SessionMessageType.LoginSucceeded)
             {
                 if (CanSetHomeFolder())
                 {

@@ -2,8 +2,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Onboard.UI.Messages;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
-using Onboard.UI.Services.AuthenticationService;
-using Onboard.UI.Services.Interfaces;
 using Onboard.UI.Views;
 using Onboard.Utils;
 using MeldaRix.Pendo.Client.Models;

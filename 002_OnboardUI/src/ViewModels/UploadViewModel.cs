@@ -5,20 +5,16 @@ using Onboard.UI.JALLAZO.Packets;
 using Onboard.UI.Lib.Commands;
 using Onboard.UI.Messages;
 using Onboard.UI.Models;
-using Onboard.UI.ObService;
 using Onboard.UI.Resources;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
 using Onboard.UI.ThirdPartySources.DiskFileSystem.ActiveDirectory;
-using Onboard.UI.Utils;
-using Onboard.UI.ViewModels.Analytics;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using Onboard.UI.Views;
 using Onboard.Utils;
-using Onboard.Utils.Api;
 using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Sync.MigrationEngine;
-using MeldaRix.Sync.MigrationEngine.Entities;
 using MeldaRix.Sync.MigrationEngine.PermissionMigration;
 using MeldaRix.Sync.MigrationEngine.Source;
 using System;
@@ -176,7 +172,7 @@ namespace Onboard.UI.ViewModels
             _messagingService.SendMessage(new UploadDoneMessage { UploadJob = UploadService.Uploader.CurrentUploadJob });
             // Anything other than a user cancel is reported as UploadCompleted, which includes
             // failed runs.
-            _messagingService.SendMessage(new TransferProcessMessage(!_userCanceledJob ? TransferProcessStati.UploadCompleted : TransferProcessStati.Cancelled));
+            _messagingService.SendMessage(new TransferProcessMessage(!_userCanceledJob ? TransferProcessStati.Completed : TransferProcessStati.Cancelled));
 
             // Feedback is asked for only on jobs the user started directly, not on scheduled ones.
             if (UploadService.Uploader.CurrentUploadJob.UploadJobType == UploadJobType.DirectStart)
@@ -421,14 +417,14 @@ namespace Onboard.UI.ViewModels
 
             // Only jobs without ownership migrate into shared folders, so only they need the
             // destination check. The other job types need Active Directory instead.
-            if (uploadJob.MigrationType == MigrationType.SharedFilesFolders_NoOwnership
+            if (uploadJob.MigrationType == MigrationType.DataOnly
                 && !ValidateSfRoot(uploadJob.DestinationPathId))
             {
                 Logger.WriteInfoLog("[CheckForPreconditions] ValidateSfRoot returned false and job is not to migrate users.").Forget();
                 return false;
             }
 
-            if (uploadJob.MigrationType != MigrationType.SharedFilesFolders_NoOwnership)
+            if (uploadJob.MigrationType != MigrationType.DataOnly)
             {
                 try
                 {
@@ -560,7 +556,7 @@ namespace Onboard.UI.ViewModels
                           DialogType.Error,
                           AppResources.TransferFailed,
                           AppResources.GenericUploadErrorMessage + "\n" + AppResources.GenericUploadErrorActionMessage,
-                          "OK", false, null, showAppIcon: true);
+                          "OK", false, null, defaultResult: true);
                         dialog.ShowDialog();
                     }
                 }
@@ -647,8 +643,8 @@ namespace Onboard.UI.ViewModels
                 NumberOfThreads = Config.NumUploaderThreads
             };
 
-            var migrateTask = new MeldaRixSync(MeldaRixSync.ToolType.Uploader, apiClient, syncConfig, CancellationTokenSource.Token,
-                tranferDetail, progressBarWorker: _progressValueModel, foldersOnly: Config.FoldersOnly, uploaderConfig: uploaderConfiguration);
+            var migrateTask = new MeldaRixSync(MeldaRixSync.ToolType.OnPrem, apiClient, syncConfig, CancellationTokenSource.Token,
+                tranferDetail, progressBarWorker: _progressValueModel, foldersOnly: Config.FoldersOnly, uploaderConfiguration: uploaderConfiguration);
 
             // Both branches run the file-system analysis and the transfer at the same time on the
             // same token. Only the sync method that is called differs.
@@ -848,7 +844,7 @@ namespace Onboard.UI.ViewModels
                            DialogType.Warning,
                            AppResources.WarningText,
                            AppResources.FilesCannotBePlacedInRootOfSFProceed,
-                          AppResources.YesText, true, AppResources.NoText, showAppIcon: true);
+                          AppResources.YesText, true, AppResources.NoText, defaultResult: true);
                     var result = dialog.ShowDialog();
                     // ShowDialog returns a nullable bool. Only an explicit Yes continues. No, or
                     // closing the dialog, falls through and records the failure.

@@ -13,7 +13,7 @@ using System.Windows.Input;
 using Onboard.UI.Resources;
 using Onboard.UI.ThirdPartySources.DiskFileSystem.ActiveDirectory;
 using Onboard.UI.ViewModels;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Sync.MigrationEngine;
 using Unity;
 

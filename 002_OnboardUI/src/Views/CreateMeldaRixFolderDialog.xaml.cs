@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Onboard.UI.Resources;
 using Onboard.UI.Services;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Models;
 

@@ -6,6 +6,7 @@ using GalaSoft.MvvmLight.Messaging;
 using NotifyIcon = System.Windows.Forms.NotifyIcon;
 using ToolTipIcon = System.Windows.Forms.ToolTipIcon;
 using Onboard.UI.JALLAZO;
+using Onboard.UI.JALLAZO.Packets;
 using Onboard.UI.Messages;
 using Onboard.UI.ViewModels;
 using MeldaRix.Sync.MigrationEngine;
@@ -13,7 +14,6 @@ using Unity;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Onboard.UI.Helpers;
-using Onboard.UI.Lib.Helpers;
 
 namespace Onboard.UI.Views
 {
@@ -222,7 +222,7 @@ namespace Onboard.UI.Views
         {
             switch (message.Packet.PacketType)
             {
-                case PacketType.SessionHandshakePacket:
+                case PacketType.ShowWindow:
 
                     Logger.WriteAppLog("[HandlePacketReceivedMessage] >>>");
                     //Forcing the run on UI thread the same way it is done on DispatcherHelper as a last resort in case something goes wrong in the bootstrapping process since the DispatcherHelper depends on the bootstrapper to work 

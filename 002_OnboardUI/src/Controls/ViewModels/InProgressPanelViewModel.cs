@@ -13,7 +13,7 @@ using Onboard.UI.Views;
 using MeldaRix.Sync.MigrationEngine;
 using MeldaRix.Sync.MigrationEngine.Source;
 using Onboard.UI.Resources;
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 
 
 namespace Onboard.UI.Controls.ViewModels

@@ -1,4 +1,4 @@
-using Onboard.Utils.Extensions;
+using MeldaRix.Sync.MigrationEngine.Extensions;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
 using Onboard.UI.ViewModels;

@@ -6,6 +6,7 @@ using MeldaRix.Sync.MigrationEngine;
 using MeldaRix.Sync.MigrationEngine.Exceptions;
 using MeldaRix.Sync.MigrationEngine.Source;
 using Onboard.Utils;
+using MeldaRix.Sync.MigrationEngine.Helpers;
 
 namespace Onboard.UI.ThirdPartySources.DiskFileSystem
 {
@@ -42,7 +43,7 @@ namespace Onboard.UI.ThirdPartySources.DiskFileSystem
         public string Name => _file.Name;
         public string DisplayName => LongFilePathHelper.RemoveLongFilePathPrefix(_file.FullName);
         public string FullName => _file.FullName;
-        public FileType FileType => FileType.User;
+        public FileType FileType => FileType.DiskFile;
         public string Creator { get; set; }
 
         public Task<Stream> GetContent(CancellationToken cancellationToken)

@@ -7,7 +7,6 @@ using MeldaRix.Sync.MigrationEngine.Source.Auth;
 using Onboard.UI.ThirdPartySources.DiskFileSystem.ActiveDirectory;
 using Onboard.UI.ThirdPartySources.DiskFileSystem.PermissionMigration;
 using Onboard.UI.Services;
-using Onboard.UI.Lib.Logging;
 
 namespace Onboard.UI.ThirdPartySources.DiskFileSystem
 {
@@ -50,7 +49,7 @@ namespace Onboard.UI.ThirdPartySources.DiskFileSystem
         public DiskFileSource()
         {
             _localFolderExplorer = new FileExplorerService();
-            this._sourceType = FileSourceType.Local;
+            this._sourceType = FileSourceType.DiskSource;
             // Each instance gets a new random ID, so IDs are not stable across runs.
             this._sourceId = Guid.NewGuid().ToString();
         }

@@ -11,6 +11,7 @@ using MeldaRix.Sync.MigrationEngine.PermissionMigration;
 using MeldaRix.Sync.MigrationEngine.Source;
 using Onboard.UI.ThirdPartySources.DiskFileSystem.PermissionMigration;
 using Onboard.Utils;
+using MeldaRix.Sync.MigrationEngine.Helpers;
 
 
 namespace Onboard.UI.ThirdPartySources.DiskFileSystem
@@ -24,7 +25,7 @@ namespace Onboard.UI.ThirdPartySources.DiskFileSystem
     {
         DiskFolder _parentFolder;
         DirectoryInfo _directoryInfo;
-        public FolderType FolderType => FolderType.User;
+        public FolderType FolderType => FolderType.DiskFolder;
         public string Name => _directoryInfo.Name;
         /// <summary>
         /// FullName keeps the long-path prefix for file IO, while DisplayName removes it for
