@@ -88,6 +88,7 @@ namespace Onboard.UI
             {
 
                 LogMachineInfo();
+                Initialization.InitializeNetworkSettings();
                 // ReadConfig must come before StartAutoUpdate, which reads Config.UpgradeUrl.
                 // Backed-up files are restored before any container registration or view model is
                 // built.

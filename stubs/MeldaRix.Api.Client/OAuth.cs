@@ -11,6 +11,7 @@ namespace MeldaRix.Api.Client.Security.Authentication.OAuth2
 {
     public class OAuthAuthorizationCode
     {
+        public string Code { get; set; }
         public string Subdomain { get; set; }
         public string ApiControlPlane { get; set; }
         public string ApplicationControlPlane { get; set; }

@@ -13,6 +13,11 @@ namespace MeldaRix.Sync.MigrationEngine.Cache
     {
         private const long MB = 1024 * 1024;
 
+        /// <summary>
+        /// Where the larger files are copied.
+        /// </summary>
+        public static readonly string CacheDirectoryPath = Path.Combine(Path.GetTempPath(), "MeldaRix Migration Tool Cache");
+
         private readonly long _memoryTierMaxFileSize;
         private readonly MemoryFileCache _memoryCache;
         private readonly DiskFileCache _diskCache;
@@ -23,7 +28,7 @@ namespace MeldaRix.Sync.MigrationEngine.Cache
             _memoryCache = new MemoryFileCache { BytePool = new BytePool(sourceIsNetworkShare ? 1024 * MB : 256 * MB) };
             _diskCache = new DiskFileCache
             {
-                CacheDirectoryPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "MeldaRix Migration Tool Cache")).FullName,
+                CacheDirectoryPath = Directory.CreateDirectory(CacheDirectoryPath).FullName,
                 ByteCountPool = new ByteCountPool(20 * 1024 * MB)
             };
         }
