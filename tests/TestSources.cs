@@ -8,6 +8,7 @@ using MeldaRix.Api.Client.Security.Authentication.OAuth2;
 using MeldaRix.Sync.MigrationEngine;
 using MeldaRix.Sync.MigrationEngine.PermissionMigration;
 using MeldaRix.Sync.MigrationEngine.Source;
+using MeldaRix.Sync.MigrationEngine.Source.Auth;
 using Xunit;
 
 // The program's state (logger, transfer details, registry, the stand-in's accounts) is process-wide.
@@ -16,7 +17,8 @@ using Xunit;
 namespace Onboard.Tests
 {
     /// <summary>
-    /// A source folder over a folder on disk, as the engine's callers hand it one.
+    /// A source folder over a folder on disk, as the engine's callers hand it one. Its subfolders inherit its type and
+    /// permission info.
     /// </summary>
     internal class TempSourceFolder : ISourceFolder
     {
@@ -33,7 +35,7 @@ namespace Onboard.Tests
         public string FullName => _directory.FullName;
         public string Creator => "tester";
         public ISourceFolder Parent { get; }
-        public FolderType FolderType => FolderType.DiskFolder;
+        public FolderType FolderType { get; set; } = FolderType.DiskFolder;
 
         public UserPermissionInfo Owner { get; set; }
         public List<UserPermissionInfo> Users { get; set; } = new List<UserPermissionInfo>();
@@ -41,7 +43,7 @@ namespace Onboard.Tests
 
         public Task<IEnumerable<ISourceFolder>> GetChildFoldersAsync(CancellationToken cancellationToken)
         {
-            return Task.FromResult<IEnumerable<ISourceFolder>>(_directory.GetDirectories().Select(d => new TempSourceFolder(d.FullName, this)).ToList());
+            return Task.FromResult<IEnumerable<ISourceFolder>>(_directory.GetDirectories().Select(d => new TempSourceFolder(d.FullName, this) { FolderType = FolderType, Owner = Owner, Users = Users, Groups = Groups }).ToList());
         }
 
         public Task<IEnumerable<ISourceFile>> GetChildFilesAsync(CancellationToken cancellationToken)
@@ -69,7 +71,7 @@ namespace Onboard.Tests
         public string FullName => _file.FullName;
         public string Creator => "tester";
         public ISourceFolder Parent { get; }
-        public FileType FileType => FileType.DiskFile;
+        public FileType FileType => Parent.FolderType == FolderType.DiskFolder ? FileType.DiskFile : FileType.MeldaRixFile;
         public long Size => _file.Length;
         public DateTime? CreationTime => _file.CreationTimeUtc;
         public DateTime? LastModifiedTime => _file.LastWriteTimeUtc;
@@ -77,15 +79,67 @@ namespace Onboard.Tests
         public Task DeleteCachedFile() => Task.FromResult(0);
     }
 
+    /// <summary>
+    /// A cloud source's accounts, as the callers of the account and cloud migrations hand them in.
+    /// </summary>
+    internal class TestFileSource : IFileSource
+    {
+        public List<IAccountUser> Users { get; } = new List<IAccountUser>();
+        public List<IAccountUser> Clients { get; } = new List<IAccountUser>();
+        public List<IAccountGroup> Groups { get; } = new List<IAccountGroup>();
+        public IAuthInfo AuthInfo { get; set; }
+        public string SourceId => "test-source";
+        public FileSourceType SourceType => FileSourceType.MeldaRix;
+        public Task RefreshAuth() => Task.FromResult(0);
+        public Task<IEnumerable<IAccountUser>> GetAllAccountUsersAsync(CancellationToken token) => Task.FromResult<IEnumerable<IAccountUser>>(Users);
+        public Task<IEnumerable<IAccountGroup>> GetAllAccountGroupsAsync(CancellationToken token) => Task.FromResult<IEnumerable<IAccountGroup>>(Groups);
+        public Task<IEnumerable<IAccountUser>> GetAllAccountClientsAsync(CancellationToken token) => Task.FromResult<IEnumerable<IAccountUser>>(Clients);
+        public Task<ISourceFolder> GetSharedFolders(CancellationToken cancellationToken) => throw new NotImplementedException();
+    }
+
+    internal class TestAccountUser : IAccountUser
+    {
+        private readonly ISourceFolder _homeFolder;
+
+        public TestAccountUser(string emailId, ISourceFolder homeFolder = null)
+        {
+            EmailId = emailId;
+            _homeFolder = homeFolder;
+        }
+
+        public string EmailId { get; set; }
+        public string FirstName => EmailId.Split('@')[0];
+        public string LastName => "Tester";
+        public string Company => "Tests";
+        public bool IsAdmin { get; set; }
+        public AccountUserType AccountUserType { get; set; } = AccountUserType.MeldaRixUser;
+        public Task<ISourceFolder> GetHomeFolderAsync(CancellationToken token) => Task.FromResult(_homeFolder);
+    }
+
+    internal class TestAccountGroup : IAccountGroup
+    {
+        private readonly IAccountUser[] _members;
+
+        public TestAccountGroup(string name, params IAccountUser[] members)
+        {
+            Name = name;
+            _members = members;
+        }
+
+        public string Name { get; set; }
+        public AccountGroupType AccountGroupType { get; set; } = AccountGroupType.MeldaRixGroup;
+        public Task<IEnumerable<IAccountUser>> GetMembersAsync(CancellationToken token) => Task.FromResult<IEnumerable<IAccountUser>>(_members);
+    }
+
     internal static class TestCloud
     {
         /// <summary>
         /// A client signed in to a new account of the stand-in, the way UploadService signs in.
         /// </summary>
-        public static async Task<ThrottledMeldaRixClient> SignInAsync(PauseToken pauseToken = default(PauseToken))
+        public static async Task<ThrottledMeldaRixClient> SignInAsync(PauseToken pauseToken = default(PauseToken), Uri baseUri = null)
         {
             string subdomain = "t" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            var client = new ThrottledMeldaRixClient($"https://{subdomain}.example.test/sf/v3", pauseToken, false);
+            var client = new ThrottledMeldaRixClient(baseUri?.ToString() ?? $"https://{subdomain}.example.test/sf/v3", pauseToken, false);
             OAuthToken token = await new OAuthService(client, "client-id", "client-secret")
                 .ExchangeAuthorizationCodeAsync(new OAuthAuthorizationCode { Subdomain = subdomain, ApiControlPlane = "example.test" }, CancellationToken.None);
             client.AddOAuthCredentials(token);

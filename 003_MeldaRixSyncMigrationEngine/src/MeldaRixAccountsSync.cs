@@ -252,9 +252,8 @@ namespace MeldaRix.Sync.MigrationEngine
                     };
 
                     await _api.Users.Create(clientToAdd, false, true, false, false, true).ExecuteAsync(_token);
-                    // New clients go to MigratedClientSet, while already-present clients go to
-                    // MigratedClients below.
-                    _cloudTransferDetail.MigratedClientSet.Add(client.EmailId);
+                    // New clients go to MigratedClients, as already-present clients do below.
+                    _cloudTransferDetail.MigratedClients.Add(client.EmailId);
                     progress.FileState = ProgressValue.State.Complete;
                 }
                 catch (Exception ex)

@@ -116,19 +116,25 @@ namespace MeldaRix.Api.Client.Entities
         }
 
         /// <summary>
-        /// The signed-in user's top folders: the home folder of an employee, and the shared folders.
+        /// The top folders of the user at the URL, without one of the signed-in user: the home folder of an employee,
+        /// and the shared folders.
         /// </summary>
-        public IQuery<ODataFeed<Item>> GetTopFolders()
+        public IQuery<ODataFeed<Item>> GetTopFolders(Uri url = null)
         {
             return Query(r =>
             {
-                var topFolders = new List<CloudAccount.StoredItem>();
-                if (r.User.HomeFolderId != null)
+                CloudAccount.StoredUser user = r.User;
+                if (url != null && !r.Account.Users.TryGetValue(CloudAccount.IdOf(url, "Users") ?? string.Empty, out user))
                 {
-                    topFolders.Add(r.Account.GetItem(null, r.User));
+                    throw CloudAccount.NotFound("User");
                 }
-                topFolders.Add(r.Account.GetItem(CloudAccount.EntityUri(r.BaseUri, "Items", CloudAccount.AllSharedId), r.User));
-                return r.Account.Feed(new Uri(CloudAccount.EntityUri(r.BaseUri, "Users", r.User.Id) + "/TopFolders"), topFolders, r.BaseUri);
+                var topFolders = new List<CloudAccount.StoredItem>();
+                if (user.HomeFolderId != null)
+                {
+                    topFolders.Add(r.Account.GetItem(null, user));
+                }
+                topFolders.Add(r.Account.GetItem(CloudAccount.EntityUri(r.BaseUri, "Items", CloudAccount.AllSharedId), user));
+                return r.Account.Feed(new Uri(CloudAccount.EntityUri(r.BaseUri, "Users", user.Id) + "/TopFolders"), topFolders, r.BaseUri);
             });
         }
 

@@ -1,4 +1,5 @@
 using MeldaRix.Api.Client;
+using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Sync.MigrationEngine.Extensions;
@@ -196,14 +197,21 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
 
         /// <summary>
         /// Removes the access controls the folder inherits from its parents, so that only those applied to it
-        /// afterwards count.
+        /// afterwards count. One that a parent, migrated at the same time, has lost meanwhile is no longer
+        /// inherited and is passed over.
         /// </summary>
         public static async Task DeleteInheritedPermissions(IMeldaRixClient meldaRixClient, Uri folderUri, CancellationToken cancellationToken)
         {
             ODataFeed<AccessControl> accessControls = await meldaRixClient.AccessControls.GetByItem(folderUri).ExecuteAsync(cancellationToken);
             foreach (AccessControl accessControl in accessControls.Feed.Where(a => a.IsInherited == true))
             {
-                await meldaRixClient.AccessControls.DeleteByItem(folderUri, accessControl.Principal.Id).ExecuteAsync(cancellationToken);
+                try
+                {
+                    await meldaRixClient.AccessControls.DeleteByItem(folderUri, accessControl.Principal.Id).ExecuteAsync(cancellationToken);
+                }
+                catch (ODataException e) when (e.Code == HttpStatusCode.NotFound)
+                {
+                }
             }
         }
 

@@ -332,10 +332,9 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
                 return null;
             }
 
-            // Returns the top folders URL of the client's own session, the same for every user;
-            // the email only decides whether a URL is returned at all.
-            var item = await _meldaRixClient.Users.GetTopFolders().ExecuteAsync();
-            return item.url;
+            // The user's own personal folder among the user's top folders.
+            var item = await _meldaRixClient.Users.GetTopFolders(user.url).ExecuteAsync();
+            return item.Feed.WhereType<Folder>().FirstOrDefault(f => f.Info?.IsAHomeFolder == true)?.url;
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Sync.MigrationEngine.Extensions;
 using MeldaRix.Sync.MigrationEngine.Helpers;
-using MeldaRix.Sync.MigrationEngine.Log;
 using MeldaRix.Sync.MigrationEngine.Source;
 using System;
 using System.Collections.Concurrent;
@@ -50,6 +49,11 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
         /// PERMISSION_MIGRATION_NUMTHREADS worker tasks.
         /// </summary>
         private ConcurrentQueue<FolderMigrationInfo> _folderMigrateQueue;
+        /// <summary>
+        /// The enumeration task of the current run; analysis goes on until it has ended and the
+        /// analysis queue is empty.
+        /// </summary>
+        private Task _folderEnumeration;
         private IMeldaRixClient _meldaRixClient;
         private bool _migrateMetaData;
         private bool _provisionUsers;
@@ -139,6 +143,7 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
                     await EnumerateDirectories(folderAnalysisInfo);
                 }
             });
+            _folderEnumeration = analyzeFolderEnqueue;
             Task analyseFolderDequeue = null;
             List<Task> tasks = new List<Task>();
 
@@ -212,6 +217,81 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
         }
 
         /// <summary>
+        /// Takes folders off the analysis queue while the enumeration fills it. Each folder is
+        /// mapped to its cloud folder under the personal folder of its root folder's owner, which
+        /// creates the cloud folders that are missing, and its user and group permissions are
+        /// looked up; then it is queued for migration. A folder that fails is logged and skipped.
+        /// </summary>
+        private async Task AnalyseAllFoldersWithPermission()
+        {
+            try
+            {
+                while (!_folderEnumeration.IsCompleted || !_folderAnalyseQueue.IsEmpty)
+                {
+                    if (!_folderAnalyseQueue.TryDequeue(out FolderAnalysisInfo folderAnalysisInfo))
+                    {
+                        await Task.Delay(100, _cancellationToken);
+                        continue;
+                    }
+                    try
+                    {
+                        await AnalyseFolderWithPermission(folderAnalysisInfo);
+                    }
+                    catch (Exception ex) when (!(ex is OperationCanceledException))
+                    {
+                        await Logger.WriteFailureLog($"SyncToIndividuals::AnalyseAllFoldersWithPermission Failed to analyse folder: {folderAnalysisInfo.SourceFolder.DisplayName} {ex.Message}");
+                    }
+                }
+            }
+            finally
+            {
+                IsAnalysisDone = true;
+            }
+        }
+
+        private async Task AnalyseFolderWithPermission(FolderAnalysisInfo folderAnalysisInfo)
+        {
+            ISourceFolder sourceFolder = folderAnalysisInfo.SourceFolder;
+            UserPermissionInfo owner = await folderAnalysisInfo.RootFolder.GetOwnerPermissionInfoAsync(_cancellationToken);
+            Uri ownerRootFolderUri = string.IsNullOrEmpty(owner?.EmailId) ? null : await GetRootFolderUri(owner.EmailId);
+            if (ownerRootFolderUri == null)
+            {
+                await Logger.WriteFailureLog($"SyncToIndividuals::AnalyseFolderWithPermission No destination MeldaRix account found for owner: {owner?.EmailId} of folder: {sourceFolder.DisplayName}");
+                return;
+            }
+
+            FolderPermissionInfo folderPermissionInfo = new FolderPermissionInfo { SourceFolder = sourceFolder };
+            PermissionMigrationHelper.FillSourcePermissionInfo(folderPermissionInfo,
+                                                                otherUsersPermissionInfoList: _usersPermission ? await sourceFolder.GetOtherUsersPermissionInfoAsync(_cancellationToken) : null,
+                                                                groupsPermissionInfoList: _groupsPermission ? await sourceFolder.GetGroupsPermissionInfoAsync(_cancellationToken) : null);
+            await PermissionMigrationHelper.FillMeldaRixPermissionInfo(folderPermissionInfo, false, _usersPermission, _groupsPermission, _cancellationToken);
+
+            Tuple<Uri, bool> meldaRixFolder = await GetMeldaRixRelativeFolderUri(folderAnalysisInfo.RootFolder.FullName, ownerRootFolderUri, sourceFolder.FullName);
+            folderPermissionInfo.MeldaRixFolderUri = meldaRixFolder.Item1;
+            folderPermissionInfo.NewlyCreatedFolder = meldaRixFolder.Item2;
+            _folderMigrateQueue.Enqueue(new FolderMigrationInfo { RootFolder = folderAnalysisInfo.RootFolder, SourceFolderPermissionInfo = folderPermissionInfo });
+        }
+
+        /// <summary>
+        /// One of the migration workers: it takes analysed folders until analysis is done and the
+        /// migration queue is empty.
+        /// </summary>
+        private async Task MigrateAllFoldersWithPermission()
+        {
+            while (!IsAnalysisDone || !_folderMigrateQueue.IsEmpty)
+            {
+                if (_folderMigrateQueue.TryDequeue(out FolderMigrationInfo folderMigrationInfo))
+                {
+                    await MigrateFolderWithPermission(folderMigrationInfo.SourceFolderPermissionInfo, _meldaRixClient);
+                }
+                else
+                {
+                    await Task.Delay(1000, _cancellationToken);
+                }
+            }
+        }
+
+        /// <summary>
         /// Permissions are applied before the data copy, and only when user or group permission
         /// migration is on.
         /// </summary>
@@ -254,6 +334,49 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
                 _userToRootFolderUriMap.Add(meldaRixEmailId, meldaRixUri);
             }
             return meldaRixUri;
+        }
+
+        /// <summary>
+        /// The owner's personal folder, or the folder named _rootFolderName inside it (created when
+        /// missing) when a root folder is to be created. An owner with no account is provisioned
+        /// when _provisionUsers is set; otherwise, and for an owner without a personal folder, the
+        /// result is null.
+        /// </summary>
+        private async Task<Uri> GetOwnerRootFolderUri(string ownerEmailId)
+        {
+            User owner = await _sfUsersAndGroupsInfoProvider.GetMeldaRixUserAsync(ownerEmailId, _cancellationToken);
+            if (owner == null && _provisionUsers)
+            {
+                AccountUser newUser = new AccountUser
+                {
+                    Email = ownerEmailId,
+                    Roles = AdminNormalUserRoles.NormalUserRoles,
+                    Password = NEW_USERS_PASSWORD
+                };
+                owner = await _meldaRixClient.Users.CreateAccountUser(newUser, false, true, false, false, true).ExecuteAsync(_cancellationToken);
+                Logger.WriteInfoLog($"SyncToIndividuals::GetOwnerRootFolderUri Provisioned user: {ownerEmailId}").Forget();
+            }
+            if (owner == null)
+            {
+                return null;
+            }
+
+            Folder personalFolder = (await _meldaRixClient.Users.GetTopFolders(owner.url).ExecuteAsync(_cancellationToken)).Feed
+                .WhereType<Folder>()
+                .FirstOrDefault(f => f.Info?.IsAHomeFolder == true);
+            if (personalFolder == null || !_createRootFolder)
+            {
+                return personalFolder?.url;
+            }
+
+            Folder rootFolder = (await _meldaRixClient.Items.GetChildren(personalFolder.url).ExecuteAsync(_cancellationToken)).Feed
+                .WhereType<Folder>()
+                .FirstOrDefault(IsRootFolderNameMatch);
+            if (rootFolder == null)
+            {
+                rootFolder = await _meldaRixClient.Items.CreateFolder(personalFolder.url, new Folder { Name = SfItemNameConversionHelper.ConvertToSfItemName(_rootFolderName) }).ExecuteAsync(_cancellationToken);
+            }
+            return rootFolder.url;
         }
 
         /// <summary>
