@@ -126,12 +126,16 @@ namespace MeldaRix.Api.Client
 
         #region Items
 
+        /// <summary>
+        /// The item at the URL; without one, the user's home folder. The alias "home" is the user's top view, the
+        /// account root showing the user's home folder and the shared folders.
+        /// </summary>
         public StoredItem GetItem(Uri url, StoredUser user)
         {
-            string id = url == null ? "home" : IdOf(url, "Items");
+            string id = url == null ? user.HomeFolderId : IdOf(url, "Items");
             if (id == "home")
             {
-                id = user.HomeFolderId;
+                id = RootId;
             }
             StoredItem item;
             if (id == null || !_items.TryGetValue(id, out item))
@@ -151,9 +155,15 @@ namespace MeldaRix.Api.Client
             return folder;
         }
 
-        public IEnumerable<StoredItem> Children(StoredItem folder)
+        /// <summary>
+        /// A folder's children; those of the account root as the user sees them.
+        /// </summary>
+        public IEnumerable<StoredItem> Children(StoredItem folder, StoredUser user = null)
         {
-            return _items.Values.Where(i => i.ParentId == folder.Id).OrderBy(i => i.Name, StringComparer.OrdinalIgnoreCase).ToList();
+            Func<StoredItem, bool> isChild = folder.Id == RootId && user != null
+                ? (Func<StoredItem, bool>)(i => i.Id == user.HomeFolderId || i.Id == AllSharedId)
+                : i => i.ParentId == folder.Id;
+            return _items.Values.Where(isChild).OrderBy(i => i.Name, StringComparer.OrdinalIgnoreCase).ToList();
         }
 
         public StoredItem ChildNamed(StoredItem folder, string name)
@@ -196,7 +206,7 @@ namespace MeldaRix.Api.Client
         /// <summary>
         /// The model of an item; Parent (with its own parent as a reference), Children and Zone only when expanded.
         /// </summary>
-        public Item ToModel(StoredItem stored, Uri baseUri, ICollection<string> expands)
+        public Item ToModel(StoredItem stored, Uri baseUri, ICollection<string> expands, StoredUser user = null)
         {
             Item item;
             if (stored.IsFolder)
@@ -204,7 +214,7 @@ namespace MeldaRix.Api.Client
                 var folder = new Folder { Info = new FolderInfo { IsAccountRoot = stored.IsAccountRoot, IsAHomeFolder = stored.IsAHomeFolder } };
                 if (expands.Contains("Children"))
                 {
-                    folder.Children = Children(stored).Select(c => ToModel(c, baseUri, new string[0])).ToList();
+                    folder.Children = Children(stored, user).Select(c => ToModel(c, baseUri, new string[0])).ToList();
                 }
                 item = folder;
             }

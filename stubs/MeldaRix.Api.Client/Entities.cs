@@ -52,12 +52,12 @@ namespace MeldaRix.Api.Client.Entities
         /// </summary>
         public IQuery<Item> Get(Uri url = null)
         {
-            return Query(r => r.Account.ToModel(r.Account.GetItem(url, r.User), r.BaseUri, r.Expands));
+            return Query(r => r.Account.ToModel(r.Account.GetItem(url, r.User), r.BaseUri, r.Expands, r.User));
         }
 
         public IQuery<ODataFeed<Item>> GetChildren(Uri url, bool includeDeleted = false, ItemOrderingMode orderingMode = default(ItemOrderingMode))
         {
-            return Query(r => r.Account.Feed(new Uri(url + "/Children"), r.Account.Children(r.Account.GetFolder(url, r.User)), r.BaseUri));
+            return Query(r => r.Account.Feed(new Uri(url + "/Children"), r.Account.Children(r.Account.GetFolder(url, r.User), r.User), r.BaseUri));
         }
 
         public IQuery<Folder> CreateFolder(Uri parentUrl, Folder folder, bool overwrite = false, bool passthrough = false)

@@ -58,6 +58,33 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to These accounts and groups have permissions on the source but....
+        /// </summary>
+        public static string AccountMapMessage {
+            get {
+                return ResourceManager.GetString("AccountMapMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accounts missing on MeldaRix.
+        /// </summary>
+        public static string AccountMapTitle {
+            get {
+                return ResourceManager.GetString("AccountMapTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Type.
+        /// </summary>
+        public static string AccountType {
+            get {
+                return ResourceManager.GetString("AccountType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to All day.
         /// </summary>
         public static string AllDay {
@@ -121,6 +148,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Next.
+        /// </summary>
+        public static string ButtonText_Next {
+            get {
+                return ResourceManager.GetString("ButtonText_Next", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Save.
         /// </summary>
         public static string ButtonText_Save {
@@ -157,11 +193,38 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Choose the folder to transfer to..
+        /// </summary>
+        public static string ChooseDestinationFolderError {
+            get {
+                return ResourceManager.GetString("ChooseDestinationFolderError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Choose the server to work with.
         /// </summary>
         public static string ChooseServer {
             get {
                 return ResourceManager.GetString("ChooseServer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose what to transfer and where.
+        /// </summary>
+        public static string ChooseSourceAndDestination {
+            get {
+                return ResourceManager.GetString("ChooseSourceAndDestination", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add at least one folder to transfer..
+        /// </summary>
+        public static string ChooseSourceFolderError {
+            get {
+                return ResourceManager.GetString("ChooseSourceFolderError", resourceCulture);
             }
         }
         
@@ -364,6 +427,24 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Files of the checked types are left out of the transfer..
+        /// </summary>
+        public static string ExcludeFileTypesMessage {
+            get {
+                return ResourceManager.GetString("ExcludeFileTypesMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Exclude file types.
+        /// </summary>
+        public static string ExcludeFileTypesTitle {
+            get {
+                return ResourceManager.GetString("ExcludeFileTypesTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Folder not loaded.
         /// </summary>
         public static string FailedToLoadFolder {
@@ -490,6 +571,24 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to These folders and files cannot be read and will not be trans....
+        /// </summary>
+        public static string InaccessibleItemsMessage {
+            get {
+                return ResourceManager.GetString("InaccessibleItemsMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Items that cannot be read.
+        /// </summary>
+        public static string InaccessibleItemsTitle {
+            get {
+                return ResourceManager.GetString("InaccessibleItemsTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The program was started with arguments it does not know..
         /// </summary>
         public static string InvalidArgsPassed {
@@ -594,6 +693,15 @@ namespace Onboard.UI.Resources {
         public static string MarkAsComplete {
             get {
                 return ResourceManager.GetString("MarkAsComplete", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to MeldaRix account.
+        /// </summary>
+        public static string MeldaRixAccount {
+            get {
+                return ResourceManager.GetString("MeldaRixAccount", resourceCulture);
             }
         }
         
@@ -720,6 +828,15 @@ namespace Onboard.UI.Resources {
         public static string ProvideValidFolderName {
             get {
                 return ResourceManager.GetString("ProvideValidFolderName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remove.
+        /// </summary>
+        public static string Remove {
+            get {
+                return ResourceManager.GetString("Remove", resourceCulture);
             }
         }
         
@@ -891,6 +1008,24 @@ namespace Onboard.UI.Resources {
         public static string SignOut {
             get {
                 return ResourceManager.GetString("SignOut", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Source account.
+        /// </summary>
+        public static string SourceAccount {
+            get {
+                return ResourceManager.GetString("SourceAccount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Source folders.
+        /// </summary>
+        public static string SourceFoldersTitle {
+            get {
+                return ResourceManager.GetString("SourceFoldersTitle", resourceCulture);
             }
         }
         
@@ -1143,6 +1278,24 @@ namespace Onboard.UI.Resources {
         public static string UserAgreement {
             get {
                 return ResourceManager.GetString("UserAgreement", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Verified.
+        /// </summary>
+        public static string Verified {
+            get {
+                return ResourceManager.GetString("Verified", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Verify.
+        /// </summary>
+        public static string VerifyAccounts {
+            get {
+                return ResourceManager.GetString("VerifyAccounts", resourceCulture);
             }
         }
         

@@ -43,7 +43,11 @@ namespace Onboard.UI.Scheduler
     {
         Edit,
         EditSuccess,
-        EditCanceled
+        EditCanceled,
+        /// <summary>
+        /// Asks for the create-schedule screen inside the parent view.
+        /// </summary>
+        CreateSchedule
     }
 
     /// <summary>

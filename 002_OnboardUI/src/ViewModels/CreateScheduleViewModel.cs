@@ -113,7 +113,7 @@ namespace Onboard.UI.ViewModels
 		void HandleCreateScheduleMessage(CreateScheduleMessage message)
 		{
 			// Only handle show message for this view
-			if (message.ScheduleState != SchedulerViewState.CreateSchedule)
+			if (message.ScheduleState != ScheduleState.CreateSchedule)
 			{
 				return;
 			}
