@@ -85,6 +85,24 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add folder.
+        /// </summary>
+        public static string AddFolder {
+            get {
+                return ResourceManager.GetString("AddFolder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Advanced options.
+        /// </summary>
+        public static string AdvancedOptions {
+            get {
+                return ResourceManager.GetString("AdvancedOptions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to All day.
         /// </summary>
         public static string AllDay {
@@ -166,6 +184,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to bytes.
+        /// </summary>
+        public static string Bytes {
+            get {
+                return ResourceManager.GetString("Bytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
         public static string Cancel {
@@ -198,6 +225,15 @@ namespace Onboard.UI.Resources {
         public static string ChooseDestinationFolderError {
             get {
                 return ResourceManager.GetString("ChooseDestinationFolderError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose file types to leave out.
+        /// </summary>
+        public static string ChooseFileTypes {
+            get {
+                return ResourceManager.GetString("ChooseFileTypes", resourceCulture);
             }
         }
         
@@ -301,6 +337,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Connect to Active Directory.
+        /// </summary>
+        public static string ConnectToAD {
+            get {
+                return ResourceManager.GetString("ConnectToAD", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Continue.
         /// </summary>
         public static string ContinueText {
@@ -319,11 +364,29 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Put the folders in a new folder named:.
+        /// </summary>
+        public static string CreateRootFolder {
+            get {
+                return ResourceManager.GetString("CreateRootFolder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Create schedule.
         /// </summary>
         public static string CreateSchedule {
             get {
                 return ResourceManager.GetString("CreateSchedule", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create each source folder in the destination.
+        /// </summary>
+        public static string CreateSourceFolderInDestination {
+            get {
+                return ResourceManager.GetString("CreateSourceFolderInDestination", resourceCulture);
             }
         }
         
@@ -342,6 +405,15 @@ namespace Onboard.UI.Resources {
         public static string DashView {
             get {
                 return ResourceManager.GetString("DashView", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Destination.
+        /// </summary>
+        public static string DestinationFolder {
+            get {
+                return ResourceManager.GetString("DestinationFolder", resourceCulture);
             }
         }
         
@@ -445,6 +517,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Expected time:.
+        /// </summary>
+        public static string ExpectedTime {
+            get {
+                return ResourceManager.GetString("ExpectedTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Folder not loaded.
         /// </summary>
         public static string FailedToLoadFolder {
@@ -454,11 +535,56 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        public static string FileName {
+            get {
+                return ResourceManager.GetString("FileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Path.
+        /// </summary>
+        public static string FilePath {
+            get {
+                return ResourceManager.GetString("FilePath", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to files,.
+        /// </summary>
+        public static string Files {
+            get {
+                return ResourceManager.GetString("Files", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Files cannot be placed at the root of Shared Folders; only f....
         /// </summary>
         public static string FilesCannotBePlacedInRootOfSFProceed {
             get {
                 return ResourceManager.GetString("FilesCannotBePlacedInRootOfSFProceed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to files failed.
+        /// </summary>
+        public static string FilesFailed {
+            get {
+                return ResourceManager.GetString("FilesFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to files transferred.
+        /// </summary>
+        public static string FilesTransferred {
+            get {
+                return ResourceManager.GetString("FilesTransferred", resourceCulture);
             }
         }
         
@@ -495,6 +621,15 @@ namespace Onboard.UI.Resources {
         public static string FolderName_PersonalFolders {
             get {
                 return ResourceManager.GetString("FolderName_PersonalFolders", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to folders,.
+        /// </summary>
+        public static string Folders {
+            get {
+                return ResourceManager.GetString("Folders", resourceCulture);
             }
         }
         
@@ -594,6 +729,24 @@ namespace Onboard.UI.Resources {
         public static string InvalidArgsPassed {
             get {
                 return ResourceManager.GetString("InvalidArgsPassed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to items cannot be read.
+        /// </summary>
+        public static string ItemsCannotBeRead {
+            get {
+                return ResourceManager.GetString("ItemsCannotBeRead", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Found:.
+        /// </summary>
+        public static string ItemsFound {
+            get {
+                return ResourceManager.GetString("ItemsFound", resourceCulture);
             }
         }
         
@@ -724,6 +877,42 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Share with the groups that have permissions.
+        /// </summary>
+        public static string MigrateGroupsPermission {
+            get {
+                return ResourceManager.GetString("MigrateGroupsPermission", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keep the creator and creation time as metadata.
+        /// </summary>
+        public static string MigrateMetadata {
+            get {
+                return ResourceManager.GetString("MigrateMetadata", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Share with each folder's owner.
+        /// </summary>
+        public static string MigrateOwnership {
+            get {
+                return ResourceManager.GetString("MigrateOwnership", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Share with the users who have permissions.
+        /// </summary>
+        public static string MigrateUsersPermission {
+            get {
+                return ResourceManager.GetString("MigrateUsersPermission", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The transfer has been paused because the service is busy. It....
         /// </summary>
         public static string MigrationHasBeenPausedDueToTraffic {
@@ -747,6 +936,24 @@ namespace Onboard.UI.Resources {
         public static string NeedADConnection {
             get {
                 return ResourceManager.GetString("NeedADConnection", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New folder.
+        /// </summary>
+        public static string NewFolder {
+            get {
+                return ResourceManager.GetString("NewFolder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New transfer.
+        /// </summary>
+        public static string NewTransferTitle {
+            get {
+                return ResourceManager.GetString("NewTransferTitle", resourceCulture);
             }
         }
         
@@ -796,6 +1003,24 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to In the time slots of a schedule.
+        /// </summary>
+        public static string OnSchedule {
+            get {
+                return ResourceManager.GetString("OnSchedule", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Options.
+        /// </summary>
+        public static string Options {
+            get {
+                return ResourceManager.GetString("Options", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Privacy policy.
         /// </summary>
         public static string PrivacyPolicy {
@@ -823,11 +1048,47 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Progress.
+        /// </summary>
+        public static string Progress {
+            get {
+                return ResourceManager.GetString("Progress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Enter a valid folder name..
         /// </summary>
         public static string ProvideValidFolderName {
             get {
                 return ResourceManager.GetString("ProvideValidFolderName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create accounts for owners who have none.
+        /// </summary>
+        public static string ProvisionUsers {
+            get {
+                return ResourceManager.GetString("ProvisionUsers", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Repeat the transfer in each time slot.
+        /// </summary>
+        public static string RecurringTransfer {
+            get {
+                return ResourceManager.GetString("RecurringTransfer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh.
+        /// </summary>
+        public static string Refresh {
+            get {
+                return ResourceManager.GetString("Refresh", resourceCulture);
             }
         }
         
@@ -1012,6 +1273,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to  (some types are left out).
+        /// </summary>
+        public static string SomeTypesExcluded {
+            get {
+                return ResourceManager.GetString("SomeTypesExcluded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Source account.
         /// </summary>
         public static string SourceAccount {
@@ -1026,6 +1296,15 @@ namespace Onboard.UI.Resources {
         public static string SourceFoldersTitle {
             get {
                 return ResourceManager.GetString("SourceFoldersTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to State.
+        /// </summary>
+        public static string State {
+            get {
+                return ResourceManager.GetString("State", resourceCulture);
             }
         }
         
@@ -1183,6 +1462,42 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Transfer type:.
+        /// </summary>
+        public static string TransferType {
+            get {
+                return ResourceManager.GetString("TransferType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data only.
+        /// </summary>
+        public static string TransferTypeDataOnly {
+            get {
+                return ResourceManager.GetString("TransferTypeDataOnly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data and permissions, each folder into its owner's personal ....
+        /// </summary>
+        public static string TransferTypePersonalFolders {
+            get {
+                return ResourceManager.GetString("TransferTypePersonalFolders", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data and permissions, into shared folders.
+        /// </summary>
+        public static string TransferTypeSharedFolders {
+            get {
+                return ResourceManager.GetString("TransferTypeSharedFolders", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to A schedule with this name already exists..
         /// </summary>
         public static string TwoSchedulesSameNameError {
@@ -1318,11 +1633,65 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to View the items that were cancelled.
+        /// </summary>
+        public static string ViewCancelledItems {
+            get {
+                return ResourceManager.GetString("ViewCancelledItems", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View the items that failed.
+        /// </summary>
+        public static string ViewFailedItems {
+            get {
+                return ResourceManager.GetString("ViewFailedItems", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View the permissions that could not be applied.
+        /// </summary>
+        public static string ViewFailedPermissions {
+            get {
+                return ResourceManager.GetString("ViewFailedPermissions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View or remove.
+        /// </summary>
+        public static string ViewOrRemove {
+            get {
+                return ResourceManager.GetString("ViewOrRemove", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View the transferred items.
+        /// </summary>
+        public static string ViewTransferredItems {
+            get {
+                return ResourceManager.GetString("ViewTransferredItems", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Warning.
         /// </summary>
         public static string WarningText {
             get {
                 return ResourceManager.GetString("WarningText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to When to transfer.
+        /// </summary>
+        public static string WhenToTransfer {
+            get {
+                return ResourceManager.GetString("WhenToTransfer", resourceCulture);
             }
         }
         
