@@ -9,14 +9,15 @@ using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Sync.MigrationEngine;
 using MeldaRix.Sync.MigrationEngine.Source;
+using Onboard.UI.ThirdPartySources.DiskFileSystem;
 using Xunit;
 using File = System.IO.File;
 
 namespace Onboard.Tests
 {
     /// <summary>
-    /// Data-only transfers through MeldaRixSync and MigrationAnalyzer into the stand-in, configured as UploadViewModel
-    /// configures them.
+    /// Data-only transfers of local folders (the UI's DiskFolder) through MeldaRixSync and MigrationAnalyzer into the
+    /// stand-in, configured as UploadViewModel configures them.
     /// </summary>
     public class EngineTransferTests
     {
@@ -95,7 +96,7 @@ namespace Onboard.Tests
             await new MigrationAnalyzer(new PreAnalysisConfig
             {
                 CancellationToken = CancellationToken.None,
-                RootDirectoryList = new List<ISourceFolder> { new TempSourceFolder(_root) },
+                RootDirectoryList = new List<ISourceFolder> { new DiskFolder(new DirectoryInfo(_root), null) },
                 SourceFolderInsideSFRoot = true,
                 MeldaRixClient = client,
                 TransferDetail = detail,
@@ -143,7 +144,7 @@ namespace Onboard.Tests
             }
             var syncConfig = new SyncConfig
             {
-                SourceFolderList = new List<ISourceFolder> { new TempSourceFolder(_root) },
+                SourceFolderList = new List<ISourceFolder> { new DiskFolder(new DirectoryInfo(_root), null) },
                 MeldaRixRoot = destination,
                 CreateSourceFolderOnSF = true
             };
