@@ -7,6 +7,7 @@ using MeldaRix.Api.Client.Security.Authentication.OAuth2;
 using MeldaRix.Sync.MigrationEngine;
 using MeldaRix.Sync.MigrationEngine.Source;
 using Onboard.UI.Scheduler;
+using Onboard.UI.ThirdPartySources.DiskFileSystem;
 using Onboard.UI.Services;
 using Onboard.UI.ViewModels;
 using Onboard.Utils;
@@ -90,6 +91,24 @@ namespace Onboard.Tests
             Assert.False(AddJob(UploadJobType.Scheduled, AddSchedule(now.DayOfWeek, (short)(hour - 1), hour), now).IsJobAllowedNow());
             Assert.False(AddJob(UploadJobType.Scheduled, AddSchedule(now.DayOfWeek, 0, 0), now).IsJobAllowedNow());
             Assert.Equal(TimeSpan.Zero, AddJob(UploadJobType.Scheduled, AddSchedule(now.AddDays(1).DayOfWeek, 0, 24), now).GetDurationItCanRunForFromNow());
+        }
+
+        [Fact]
+        public void ADirectJobCarriesTheChosenTransferAndIsNotTheSchedulersToStart()
+        {
+            TransferDetail detail = TransferDetail.GetEmptyInstance();
+            var sources = new List<ISourceFolder> { new DiskFolder(new DirectoryInfo(Path.GetTempPath()), null) };
+
+            UploadJob job = _scheduler.GetDirectUploadJob(MigrationType.WithOwnershipToSharedFolders, "fo123", @"Shared Folders\Team", sources, detail);
+            _scheduler.AddUploadJob(job);
+
+            Assert.Equal(UploadJobType.DirectStart, job.UploadJobType);
+            Assert.Equal(MigrationType.WithOwnershipToSharedFolders, job.MigrationType);
+            Assert.Equal(new object[] { "fo123", @"Shared Folders\Team", detail }, new object[] { job.DestinationPathId, job.DestinationPath, job.TransferDetail });
+            Assert.Equal(sources, job.SourceFolderList);
+            Assert.Equal(UploadJobState.Pending, job.UploadJobState);
+            Assert.False(job.HasStarted);
+            Assert.Null(_scheduler.GetUploadJobToRunNow());
         }
 
         [Fact]
