@@ -85,6 +85,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add time slot.
+        /// </summary>
+        public static string AddTimeSlot {
+            get {
+                return ResourceManager.GetString("AddTimeSlot", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to All day.
         /// </summary>
         public static string AllDay {
@@ -139,11 +148,29 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Delete.
+        /// </summary>
+        public static string ButtonText_Delete {
+            get {
+                return ResourceManager.GetString("ButtonText_Delete", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Done.
         /// </summary>
         public static string ButtonText_Done {
             get {
                 return ResourceManager.GetString("ButtonText_Done", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit.
+        /// </summary>
+        public static string ButtonText_Edit {
+            get {
+                return ResourceManager.GetString("ButtonText_Edit", resourceCulture);
             }
         }
         
@@ -162,6 +189,15 @@ namespace Onboard.UI.Resources {
         public static string ButtonText_Save {
             get {
                 return ResourceManager.GetString("ButtonText_Save", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View.
+        /// </summary>
+        public static string ButtonText_View {
+            get {
+                return ResourceManager.GetString("ButtonText_View", resourceCulture);
             }
         }
         
@@ -234,6 +270,15 @@ namespace Onboard.UI.Resources {
         public static string ChooseTransferType {
             get {
                 return ResourceManager.GetString("ChooseTransferType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Clear finished transfers.
+        /// </summary>
+        public static string ClearFinishedTransfers {
+            get {
+                return ResourceManager.GetString("ClearFinishedTransfers", resourceCulture);
             }
         }
         
@@ -342,6 +387,15 @@ namespace Onboard.UI.Resources {
         public static string DashView {
             get {
                 return ResourceManager.GetString("DashView", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Destination:.
+        /// </summary>
+        public static string Destination {
+            get {
+                return ResourceManager.GetString("Destination", resourceCulture);
             }
         }
         
@@ -504,6 +558,15 @@ namespace Onboard.UI.Resources {
         public static string FolderWithGivenNameExists {
             get {
                 return ResourceManager.GetString("FolderWithGivenNameExists", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Full day.
+        /// </summary>
+        public static string FullDay {
+            get {
+                return ResourceManager.GetString("FullDay", resourceCulture);
             }
         }
         
@@ -751,6 +814,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to New transfer.
+        /// </summary>
+        public static string NewTransfer {
+            get {
+                return ResourceManager.GetString("NewTransfer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No access.
         /// </summary>
         public static string NoAccess {
@@ -778,6 +850,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to There are no schedules yet..
+        /// </summary>
+        public static string NoSchedules {
+            get {
+                return ResourceManager.GetString("NoSchedules", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Choose a schedule..
         /// </summary>
         public static string NoScheduleSelected {
@@ -792,6 +873,15 @@ namespace Onboard.UI.Resources {
         public static string NoText {
             get {
                 return ResourceManager.GetString("NoText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to There are no transfers in the queue..
+        /// </summary>
+        public static string NoTransfersInQueue {
+            get {
+                return ResourceManager.GetString("NoTransfersInQueue", resourceCulture);
             }
         }
         
@@ -819,6 +909,15 @@ namespace Onboard.UI.Resources {
         public static string ProblemInApp {
             get {
                 return ResourceManager.GetString("ProblemInApp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Provide credentials.
+        /// </summary>
+        public static string ProvideCredentials {
+            get {
+                return ResourceManager.GetString("ProvideCredentials", resourceCulture);
             }
         }
         
@@ -886,6 +985,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Schedule.
+        /// </summary>
+        public static string Schedule {
+            get {
+                return ResourceManager.GetString("Schedule", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Schedule transfer.
         /// </summary>
         public static string Schedule_Transfer {
@@ -900,6 +1008,15 @@ namespace Onboard.UI.Resources {
         public static string ScheduledTransferCompleted {
             get {
                 return ResourceManager.GetString("ScheduledTransferCompleted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Schedule name.
+        /// </summary>
+        public static string ScheduleName {
+            get {
+                return ResourceManager.GetString("ScheduleName", resourceCulture);
             }
         }
         
@@ -1314,6 +1431,15 @@ namespace Onboard.UI.Resources {
         public static string View_Source_Folders {
             get {
                 return ResourceManager.GetString("View_Source_Folders", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View details.
+        /// </summary>
+        public static string ViewDetails {
+            get {
+                return ResourceManager.GetString("ViewDetails", resourceCulture);
             }
         }
         

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Onboard.UI.Views
+{
+    public partial class ManageFrameView : UserControl
+    {
+        public ManageFrameView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Onboard.UI.Views
+{
+    public partial class SchedulesListView : UserControl
+    {
+        public SchedulesListView()
+        {
+            InitializeComponent();
+        }
+    }
+}
