@@ -94,6 +94,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add time slot.
+        /// </summary>
+        public static string AddTimeSlot {
+            get {
+                return ResourceManager.GetString("AddTimeSlot", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Advanced options.
         /// </summary>
         public static string AdvancedOptions {
@@ -157,11 +166,29 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Delete.
+        /// </summary>
+        public static string ButtonText_Delete {
+            get {
+                return ResourceManager.GetString("ButtonText_Delete", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Done.
         /// </summary>
         public static string ButtonText_Done {
             get {
                 return ResourceManager.GetString("ButtonText_Done", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit.
+        /// </summary>
+        public static string ButtonText_Edit {
+            get {
+                return ResourceManager.GetString("ButtonText_Edit", resourceCulture);
             }
         }
         
@@ -180,6 +207,15 @@ namespace Onboard.UI.Resources {
         public static string ButtonText_Save {
             get {
                 return ResourceManager.GetString("ButtonText_Save", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View.
+        /// </summary>
+        public static string ButtonText_View {
+            get {
+                return ResourceManager.GetString("ButtonText_View", resourceCulture);
             }
         }
         
@@ -270,6 +306,15 @@ namespace Onboard.UI.Resources {
         public static string ChooseTransferType {
             get {
                 return ResourceManager.GetString("ChooseTransferType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Clear finished transfers.
+        /// </summary>
+        public static string ClearFinishedTransfers {
+            get {
+                return ResourceManager.GetString("ClearFinishedTransfers", resourceCulture);
             }
         }
         
@@ -405,6 +450,15 @@ namespace Onboard.UI.Resources {
         public static string DashView {
             get {
                 return ResourceManager.GetString("DashView", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Destination:.
+        /// </summary>
+        public static string Destination {
+            get {
+                return ResourceManager.GetString("Destination", resourceCulture);
             }
         }
         
@@ -639,6 +693,15 @@ namespace Onboard.UI.Resources {
         public static string FolderWithGivenNameExists {
             get {
                 return ResourceManager.GetString("FolderWithGivenNameExists", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Full day.
+        /// </summary>
+        public static string FullDay {
+            get {
+                return ResourceManager.GetString("FullDay", resourceCulture);
             }
         }
         
@@ -951,6 +1014,15 @@ namespace Onboard.UI.Resources {
         /// <summary>
         ///   Looks up a localized string similar to New transfer.
         /// </summary>
+        public static string NewTransfer {
+            get {
+                return ResourceManager.GetString("NewTransfer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New transfer.
+        /// </summary>
         public static string NewTransferTitle {
             get {
                 return ResourceManager.GetString("NewTransferTitle", resourceCulture);
@@ -985,6 +1057,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to There are no schedules yet..
+        /// </summary>
+        public static string NoSchedules {
+            get {
+                return ResourceManager.GetString("NoSchedules", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Choose a schedule..
         /// </summary>
         public static string NoScheduleSelected {
@@ -999,6 +1080,15 @@ namespace Onboard.UI.Resources {
         public static string NoText {
             get {
                 return ResourceManager.GetString("NoText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to There are no transfers in the queue..
+        /// </summary>
+        public static string NoTransfersInQueue {
+            get {
+                return ResourceManager.GetString("NoTransfersInQueue", resourceCulture);
             }
         }
         
@@ -1053,6 +1143,15 @@ namespace Onboard.UI.Resources {
         public static string Progress {
             get {
                 return ResourceManager.GetString("Progress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Provide credentials.
+        /// </summary>
+        public static string ProvideCredentials {
+            get {
+                return ResourceManager.GetString("ProvideCredentials", resourceCulture);
             }
         }
         
@@ -1147,6 +1246,15 @@ namespace Onboard.UI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Schedule.
+        /// </summary>
+        public static string Schedule {
+            get {
+                return ResourceManager.GetString("Schedule", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Schedule transfer.
         /// </summary>
         public static string Schedule_Transfer {
@@ -1161,6 +1269,15 @@ namespace Onboard.UI.Resources {
         public static string ScheduledTransferCompleted {
             get {
                 return ResourceManager.GetString("ScheduledTransferCompleted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Schedule name.
+        /// </summary>
+        public static string ScheduleName {
+            get {
+                return ResourceManager.GetString("ScheduleName", resourceCulture);
             }
         }
         
@@ -1638,6 +1755,15 @@ namespace Onboard.UI.Resources {
         public static string ViewCancelledItems {
             get {
                 return ResourceManager.GetString("ViewCancelledItems", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View details.
+        /// </summary>
+        public static string ViewDetails {
+            get {
+                return ResourceManager.GetString("ViewDetails", resourceCulture);
             }
         }
         
