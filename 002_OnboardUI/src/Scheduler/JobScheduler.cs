@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Onboard.UI.Scheduler
@@ -17,6 +18,8 @@ namespace Onboard.UI.Scheduler
     {
         private static readonly string StoreFilePath = Path.Combine(GlobalInfo.ApplicationDataFolder, "JobScheduler.dat");
         private static JobScheduler _current;
+        // How long a schedule's weekly tasks keep firing after they are registered.
+        private static readonly TimeSpan TaskValidity = TimeSpan.FromDays(10 * 365);
 
         public static JobScheduler Current
         {
@@ -141,6 +144,7 @@ namespace Onboard.UI.Scheduler
 
         public void AddScheduler(ScheduleInfo scheduleInfo)
         {
+            ScheduleWindowsTasks(scheduleInfo);
             SchedulersInfo[scheduleInfo.Id] = scheduleInfo;
             SchedulersInfoObservableCollection.Add(scheduleInfo);
             Save();
@@ -148,6 +152,7 @@ namespace Onboard.UI.Scheduler
 
         public void UpdateScheduler(ScheduleInfo scheduleInfo)
         {
+            ScheduleWindowsTasks(scheduleInfo);
             SchedulersInfo[scheduleInfo.Id] = scheduleInfo;
             Save();
             SchedulerUpdated?.Invoke(scheduleInfo);
@@ -155,6 +160,7 @@ namespace Onboard.UI.Scheduler
 
         public void RemoveScheduler(ScheduleInfo scheduleInfo)
         {
+            WindowsScheduler.Instance.DeleteTaskStartingWith(scheduleInfo.Id);
             SchedulersInfo.Remove(scheduleInfo.Id);
             SchedulersInfoObservableCollection.Remove(scheduleInfo);
             Save();
@@ -166,6 +172,23 @@ namespace Onboard.UI.Scheduler
             using (FileStream stream = File.Create(StoreFilePath))
             {
                 new BinaryFormatter().Serialize(stream, saved);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the schedule's Windows tasks (named by its id) with one weekly task per time slot that starts
+        /// "onboard.exe start-transfer &lt;id&gt;" at the slot's start; a no-access slot gets none.
+        /// </summary>
+        private void ScheduleWindowsTasks(ScheduleInfo scheduleInfo)
+        {
+            WindowsScheduler.Instance.DeleteTaskStartingWith(scheduleInfo.Id);
+            foreach (KeyValuePair<DayOfWeek, List<DayAccessInfo>> day in scheduleInfo.AllTimeSlots)
+            {
+                foreach (DayAccessInfo slot in day.Value.Where(s => !s.IsNoAccess))
+                {
+                    WindowsScheduler.Instance.ScheduleWeeklyTask(scheduleInfo.Id + "_" + day.Key + "_" + slot.StartHour, Assembly.GetEntryAssembly().Location,
+                        new[] { "start-transfer", scheduleInfo.Id }, new Models.Time(slot.StartHour), day.Key, TaskValidity, TaskPriority.NormalPriority);
+                }
             }
         }
 
