@@ -91,7 +91,8 @@ namespace Onboard.UI.JALLAZO
             {
                 using (NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "sfmt-packets-pipe", PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Impersonation))
                 {
-                    pipeClient.Connect();
+                    // Bounded: a loop that saw the flag at its top has already ended and opens no pipe to connect to.
+                    pipeClient.Connect(1000);
 
                     StreamWriter sw = new StreamWriter(pipeClient);
                     sw.AutoFlush = true;
