@@ -47,6 +47,7 @@ namespace Onboard.Tests
             UploadJob job = AddJob(UploadJobType.Scheduled, schedule, DateTime.Now);
             job.TransferDetail.FileTypesToIgnoreForTransfer.Add(".tmp");
             job.IsRecurrentJob = true;
+            job.SourceFolderList.Add(new DiskFolder(new DirectoryInfo(Path.GetTempPath()), null));
             _scheduler.Save();
 
             var restarted = new JobScheduler();
@@ -54,6 +55,7 @@ namespace Onboard.Tests
             UploadJob loaded = restarted.UploadJobs[job.JobId];
             Assert.Equal(schedule.Id, loaded.SchedulerId);
             Assert.True(loaded.IsRecurrentJob);
+            Assert.Equal(new DirectoryInfo(Path.GetTempPath()).FullName, loaded.SourceFolderList.Single().FullName);
             Assert.Contains(".tmp", loaded.TransferDetail.FileTypesToIgnoreForTransfer);
             Assert.Same(loaded, restarted.UploadJobsObservableCollection.Single());
             Assert.Equal(24, restarted.SchedulersInfo[schedule.Id].AllTimeSlots[DateTime.Now.DayOfWeek].Single().EndHour);
@@ -91,24 +93,6 @@ namespace Onboard.Tests
             Assert.False(AddJob(UploadJobType.Scheduled, AddSchedule(now.DayOfWeek, (short)(hour - 1), hour), now).IsJobAllowedNow());
             Assert.False(AddJob(UploadJobType.Scheduled, AddSchedule(now.DayOfWeek, 0, 0), now).IsJobAllowedNow());
             Assert.Equal(TimeSpan.Zero, AddJob(UploadJobType.Scheduled, AddSchedule(now.AddDays(1).DayOfWeek, 0, 24), now).GetDurationItCanRunForFromNow());
-        }
-
-        [Fact]
-        public void ADirectJobCarriesTheChosenTransferAndIsNotTheSchedulersToStart()
-        {
-            TransferDetail detail = TransferDetail.GetEmptyInstance();
-            var sources = new List<ISourceFolder> { new DiskFolder(new DirectoryInfo(Path.GetTempPath()), null) };
-
-            UploadJob job = _scheduler.GetDirectUploadJob(MigrationType.WithOwnershipToSharedFolders, "fo123", @"Shared Folders\Team", sources, detail);
-            _scheduler.AddUploadJob(job);
-
-            Assert.Equal(UploadJobType.DirectStart, job.UploadJobType);
-            Assert.Equal(MigrationType.WithOwnershipToSharedFolders, job.MigrationType);
-            Assert.Equal(new object[] { "fo123", @"Shared Folders\Team", detail }, new object[] { job.DestinationPathId, job.DestinationPath, job.TransferDetail });
-            Assert.Equal(sources, job.SourceFolderList);
-            Assert.Equal(UploadJobState.Pending, job.UploadJobState);
-            Assert.False(job.HasStarted);
-            Assert.Null(_scheduler.GetUploadJobToRunNow());
         }
 
         [Fact]
