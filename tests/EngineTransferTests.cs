@@ -23,6 +23,14 @@ namespace Onboard.Tests
     {
         private const int BigFileSize = 8 * 1024 * 1024 + 3;
 
+        /// <summary>
+        /// Sibling folders side by side at the root and below, each holding a one-byte n.txt: a chain d, d/d, d/d/d...
+        /// with a folder e beside each link, so that e can be done while its parent still queues the next folder.
+        /// </summary>
+        private static readonly string[] SiblingFolders = Enumerable.Range(0, 60)
+            .SelectMany(depth => new[] { "e", "d" }.Select(name => Path.Combine(Enumerable.Repeat("d", depth).Concat(new[] { name }).ToArray())))
+            .ToArray();
+
         private readonly string _root = Path.Combine(TestCloud.NewTempFolder(), "Src");
         private readonly string _logKey = Guid.NewGuid().ToString("N");
 
@@ -35,6 +43,11 @@ namespace Onboard.Tests
             new Random(7).NextBytes(big);
             File.WriteAllBytes(Path.Combine(_root, "sub", "big.bin"), big);
             File.WriteAllText(Path.Combine(_root, "sub", "deeper", "c.log"), "gamma");
+            foreach (string folder in SiblingFolders)
+            {
+                Directory.CreateDirectory(Path.Combine(_root, folder));
+                File.WriteAllText(Path.Combine(_root, folder, "n.txt"), "n");
+            }
             Logger.InitializeTransferLogger(_logKey, "Src");
         }
 
@@ -51,11 +64,15 @@ namespace Onboard.Tests
             var sub = await ChildrenAsync(client, src["sub"].url);
             AssertSameFile(Path.Combine("sub", "big.bin"), sub);
             AssertSameFile(Path.Combine("sub", "deeper", "c.log"), await ChildrenAsync(client, sub["deeper"].url));
-            Assert.Equal(4, detail.TotalFilesUploaded);
+            foreach (string folder in SiblingFolders)
+            {
+                AssertSameFile(Path.Combine(folder, "n.txt"), await ChildrenAsync(client, src, folder));
+            }
+            Assert.Equal(4 + SiblingFolders.Length, detail.TotalFilesUploaded);
             Assert.Equal(0, detail.TotalFileUploadsFailed);
-            Assert.Equal(5 + BigFileSize + 5, detail.TotalFileSizeUploaded);
+            Assert.Equal(5 + BigFileSize + 5 + SiblingFolders.Length, detail.TotalFileSizeUploaded);
             string[] transferred = File.ReadAllLines(Logger.GetTransferedListLogFilePath(_logKey, "Src"));
-            Assert.Equal(4, transferred.Length);
+            Assert.Equal(4 + SiblingFolders.Length, transferred.Length);
             Assert.Contains(transferred, line => line.EndsWith(Path.Combine(_root, "sub", "big.bin")));
         }
 
@@ -74,14 +91,16 @@ namespace Onboard.Tests
             TransferDetail first = await TransferAsync(client, home, filters, ".log");
             TransferDetail second = await TransferAsync(client, home, filters, ".log");
             File.WriteAllText(Path.Combine(_root, "empty.txt"), "now");
+            File.WriteAllText(Path.Combine(_root, SiblingFolders.Last(), "new.txt"), "new");
             TransferDetail third = await TransferAsync(client, home, filters, ".log");
 
-            Assert.Equal(2, first.TotalFilesUploaded);
+            Assert.Equal(2 + SiblingFolders.Length, first.TotalFilesUploaded);
             Assert.Equal(0, second.TotalFilesUploaded);
-            Assert.Equal(1, third.TotalFilesUploaded);
+            Assert.Equal(2, third.TotalFilesUploaded);
             var src = await ChildrenAsync(client, home, "Src");
             Assert.False(src.ContainsKey("a.txt"));
             AssertSameFile("empty.txt", src);
+            AssertSameFile(Path.Combine(SiblingFolders.Last(), "new.txt"), await ChildrenAsync(client, src, SiblingFolders.Last()));
             var sub = await ChildrenAsync(client, src["sub"].url);
             Assert.Empty(await ChildrenAsync(client, sub["deeper"].url));
         }
@@ -90,25 +109,18 @@ namespace Onboard.Tests
         public async Task AnalyzerCountsWhatWillBeTransferred()
         {
             ThrottledMeldaRixClient client = await TestCloud.SignInAsync();
-            TransferDetail detail = TransferDetail.GetEmptyInstance();
-            detail.FileTypesToIgnoreForTransfer.Add(".log");
+            Uri home = await HomeAsync(client);
 
-            await new MigrationAnalyzer(new PreAnalysisConfig
-            {
-                CancellationToken = CancellationToken.None,
-                RootDirectoryList = new List<ISourceFolder> { new DiskFolder(new DirectoryInfo(_root), null) },
-                SourceFolderInsideSFRoot = true,
-                MeldaRixClient = client,
-                TransferDetail = detail,
-                MeldaRixFolderUri = await HomeAsync(client),
-                FilesDiffOnly = false,
-                GenerateMissingSfAccountsMap = false
-            }).AnalyzeFileSystem();
+            TransferDetail detail = await AnalyzeAsync(client, home);
 
-            Assert.Equal(3, detail.TotalFiles);
-            Assert.Equal(5 + BigFileSize, detail.TotalFileSize);
-            Assert.Equal(2, detail.TotalFolders);
+            Assert.Equal(3 + SiblingFolders.Length, detail.TotalFiles);
+            Assert.Equal(5 + BigFileSize + SiblingFolders.Length, detail.TotalFileSize);
+            Assert.Equal(2 + SiblingFolders.Length, detail.TotalFolders);
             Assert.Equal(new[] { ".bin", ".log", ".txt" }, detail.FileTypes.OrderBy(t => t));
+
+            await TransferAsync(client, home);
+            File.WriteAllText(Path.Combine(_root, SiblingFolders.Last(), "new.txt"), "new");
+            Assert.Equal(1, (await AnalyzeAsync(client, home)).TotalFiles);
         }
 
         [Fact]
@@ -125,7 +137,7 @@ namespace Onboard.Tests
             Assert.False(paused.IsCompleted);
             Assert.Empty(await ChildrenAsync(observer, home));
             pause.IsPaused = false;
-            Assert.Equal(4, (await paused).TotalFilesUploaded);
+            Assert.Equal(4 + SiblingFolders.Length, (await paused).TotalFilesUploaded);
 
             pause.IsPaused = true;
             var cancellation = new CancellationTokenSource();
@@ -154,6 +166,24 @@ namespace Onboard.Tests
             return detail;
         }
 
+        private async Task<TransferDetail> AnalyzeAsync(IMeldaRixClient client, Uri destination)
+        {
+            TransferDetail detail = TransferDetail.GetEmptyInstance();
+            detail.FileTypesToIgnoreForTransfer.Add(".log");
+            await new MigrationAnalyzer(new PreAnalysisConfig
+            {
+                CancellationToken = CancellationToken.None,
+                RootDirectoryList = new List<ISourceFolder> { new DiskFolder(new DirectoryInfo(_root), null) },
+                SourceFolderInsideSFRoot = true,
+                MeldaRixClient = client,
+                TransferDetail = detail,
+                MeldaRixFolderUri = destination,
+                FilesDiffOnly = false,
+                GenerateMissingSfAccountsMap = false
+            }).AnalyzeFileSystem();
+            return detail;
+        }
+
         /// <summary>
         /// The home folder's address by id, as UploadService.RetrieveMeldaRixFolderUri gives it.
         /// </summary>
@@ -167,6 +197,15 @@ namespace Onboard.Tests
         {
             Dictionary<string, Item> children = (await client.Items.GetChildren(folder).ExecuteAsync()).Feed.ToDictionary(i => i.Name);
             return childName == null ? children : await ChildrenAsync(client, children[childName].url);
+        }
+
+        private static async Task<Dictionary<string, Item>> ChildrenAsync(IMeldaRixClient client, Dictionary<string, Item> folder, string relativePath)
+        {
+            foreach (string name in relativePath.Split(Path.DirectorySeparatorChar))
+            {
+                folder = await ChildrenAsync(client, folder[name].url);
+            }
+            return folder;
         }
 
         private void AssertSameFile(string relativePath, Dictionary<string, Item> cloudFolder)

@@ -502,9 +502,9 @@ namespace MeldaRix.Sync.MigrationEngine
                 // Not awaited, because a handler that awaits room in the new-folder queue it also
                 // consumes can deadlock once all 10 workers are blocked. The count is still
                 // incremented so completion waits for these sends to arrive and run.
+                IncrementNewFoldersCount();
                 _newFolderBuffer.SendAsync(new NewFolderDifference() { SourceFolder = folder, MeldaRixParent = result.SfFolder }, _cancellationToken).Forget();
 
-                IncrementNewFoldersCount();
                 _cancellationToken.ThrowIfCancellationRequested();
             }
         }
@@ -603,9 +603,9 @@ namespace MeldaRix.Sync.MigrationEngine
                     // Not awaited for the same reason: this handler runs inside the
                     // existing-folder action, and blocking on its own bounded queue could stall
                     // every worker.
+                    IncrementExistingFoldersCount();
                     _existingFolderBuffer.SendAsync(exFolder, _cancellationToken).Forget();
 
-                    IncrementExistingFoldersCount();
                     _cancellationToken.ThrowIfCancellationRequested();
                 }
 
@@ -614,9 +614,9 @@ namespace MeldaRix.Sync.MigrationEngine
                 {
                     // Awaited, because the new-folder queue is served by a separate action and
                     // drains on its own.
+                    IncrementNewFoldersCount();
                     await _newFolderBuffer.SendAsync(nFolder, _cancellationToken);
 
-                    IncrementNewFoldersCount();
                     _cancellationToken.ThrowIfCancellationRequested();
                 }
             }

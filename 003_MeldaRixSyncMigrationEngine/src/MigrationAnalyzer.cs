@@ -269,8 +269,8 @@ namespace MeldaRix.Sync.MigrationEngine
                 {
                     // Counted so the completion check in ExistingFolderHandler waits for this
                     // child as well.
-                    await DataflowBlock.SendAsync(_existingFolderBuffer, new ExistingFolderInfo() { SourceFolder = sourceFolder.SourceFolder, MeldaRixFolderUri = sourceFolder.MeldaRixFolder.url }, _cancellationToken).ConfigureAwait(false);
                     IncrementExistingFoldersCount();
+                    await DataflowBlock.SendAsync(_existingFolderBuffer, new ExistingFolderInfo() { SourceFolder = sourceFolder.SourceFolder, MeldaRixFolderUri = sourceFolder.MeldaRixFolder.url }, _cancellationToken).ConfigureAwait(false);
                     _cancellationToken.ThrowIfCancellationRequested();
                 }
 
