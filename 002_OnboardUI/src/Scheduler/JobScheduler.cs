@@ -153,6 +153,11 @@ namespace Onboard.UI.Scheduler
         public void UpdateScheduler(ScheduleInfo scheduleInfo)
         {
             ScheduleWindowsTasks(scheduleInfo);
+            // Taken out and put back, so that the lists bound to the collection rebuild its row with the new name; a
+            // replace by the same instance would keep the old row.
+            int index = SchedulersInfoObservableCollection.IndexOf(SchedulersInfo[scheduleInfo.Id]);
+            SchedulersInfoObservableCollection.RemoveAt(index);
+            SchedulersInfoObservableCollection.Insert(index, scheduleInfo);
             SchedulersInfo[scheduleInfo.Id] = scheduleInfo;
             Save();
             SchedulerUpdated?.Invoke(scheduleInfo);

@@ -88,9 +88,16 @@ namespace Onboard.UI.ViewModels
             Logger.WriteAppLog("Showing browse view").Forget();
             if (message.ClearOldData)
             {
+                Config.ResetTransferDetailInstance();
                 SourceFolders.Clear();
                 IsScheduled = false;
                 Config.SelectedSchedule = null;
+                if (UploadService.Uploader.SelectedFolderViewModel != null)
+                {
+                    // The tree is kept when the transfer type is the same, so its node is cleared as well.
+                    UploadService.Uploader.SelectedFolderViewModel.IsSelected = false;
+                    UploadService.Uploader.SelectedFolderViewModel = null;
+                }
             }
             // Data with permissions into shared folders can only go below the shared folders.
             _messagingService.SendMessage(new ShowOnlySharedFolderInBrowseView { OnlySharedFolder = Config.MigrationType == MigrationType.WithOwnershipToSharedFolders });
@@ -101,6 +108,7 @@ namespace Onboard.UI.ViewModels
             Config.SubDescription = string.Empty;
             Config.UpdateChildViewModel(this, new List<ButtonInfo>
             {
+                new ButtonInfo { Text = AppResources.ButtonText_Cancel, Command = GoHomeCommand, ButtonStyle = ButtonStyle.Secondary },
                 new ButtonInfo { Text = AppResources.ButtonText_Back, Command = new DelegateCommand(GoBack), ButtonStyle = ButtonStyle.Secondary },
                 new ButtonInfo { Text = AppResources.ButtonText_Next, Command = new DelegateCommand(ShowSummary), ButtonStyle = ButtonStyle.Primary }
             });
@@ -176,8 +184,8 @@ namespace Onboard.UI.ViewModels
         }
 
         /// <summary>
-        /// Moves on once there are sources, a destination (personal folders have their owners' instead), a schedule
-        /// for a scheduled transfer, and for permissions a connection to Active Directory.
+        /// Moves on once there are sources, a destination, a schedule for a scheduled transfer, and for permissions a
+        /// connection to Active Directory.
         /// </summary>
         private void ShowSummary(object param)
         {
@@ -186,7 +194,7 @@ namespace Onboard.UI.ViewModels
             {
                 error = AppResources.ChooseSourceFolderError;
             }
-            else if (!IsPersonalFolderMigration && string.IsNullOrEmpty(UploadService.Uploader.DestinationId))
+            else if (string.IsNullOrEmpty(UploadService.Uploader.DestinationId))
             {
                 error = AppResources.ChooseDestinationFolderError;
             }

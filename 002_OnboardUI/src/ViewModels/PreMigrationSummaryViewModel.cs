@@ -377,6 +377,7 @@ namespace Onboard.UI.ViewModels
                 MigrateOwnership = configVM.MigrateOwnership,
                 MigrateUsersPermission = configVM.MigrateUsersPermission,
                 MigrateGroupsPermission = configVM.MigrateGroupsPermission,
+                MigrateMetadata = configVM.MigrateMetadata,
                 IsRecurrentJob = configVM.IsRecurrentJob,
             };
 
@@ -651,6 +652,7 @@ namespace Onboard.UI.ViewModels
             uploadJob.MigrateGroupsPermission = configVM.MigrateGroupsPermission;
             uploadJob.MigrateOwnership = configVM.MigrateOwnership;
             uploadJob.MigrateUsersPermission = configVM.MigrateUsersPermission;
+            uploadJob.MigrateMetadata = configVM.MigrateMetadata;
             uploadJob.CreateRootFolderForPermissionMigration = configVM.CreateRootFolderForPermissionMigration;
             uploadJob.RootFolderNameForPermissionMigration = configVM.RootFolderNameForPermissionMigration;
             uploadJob.AdCredentials = configVM.AdCredentials;

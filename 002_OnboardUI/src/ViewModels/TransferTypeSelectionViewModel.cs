@@ -8,6 +8,7 @@ using Onboard.Utils;
 using MeldaRix.Pendo.Client.Models;
 using MeldaRix.Sync.MigrationEngine;
 using Unity;
+using System.Collections.Generic;
 
 namespace Onboard.UI.ViewModels
 {
@@ -72,7 +73,7 @@ namespace Onboard.UI.ViewModels
             var parentViewModel = UnityContainerProvider.Current.UnityContainer.Resolve<TransferJobConfigViewModel>();
             parentViewModel.Description = AppResources.ChooseTransferType;
             parentViewModel.SubDescription = string.Empty;
-            parentViewModel.UpdateChildViewModel(this);
+            parentViewModel.UpdateChildViewModel(this, new List<ButtonInfo> { new ButtonInfo { Text = AppResources.ButtonText_Cancel, Command = GoHomeCommand, ButtonStyle = ButtonStyle.Secondary } });
         }
 
         /// <summary>
