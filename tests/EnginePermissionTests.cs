@@ -165,9 +165,13 @@ namespace Onboard.Tests
         public async Task CloudSyncToIndividualsMovesEachHomeFolderIntoItsUsersPersonalFolder()
         {
             ThrottledMeldaRixClient client = await SignInAsync();
-            await AddEmployeeAsync(client, "bob@x.test");
-            await AddEmployeeAsync(client, "dave@x.test");
             var source = new TestFileSource();
+            // Two users ahead of the others have no home folder, so their syncs fail: the workers go on past them.
+            foreach (string name in new[] { "ann", "cid", "bob", "dave" })
+            {
+                await AddEmployeeAsync(client, name + "@x.test");
+            }
+            source.Users.AddRange(new[] { new TestAccountUser("ann@x.test"), new TestAccountUser("cid@x.test") });
             foreach (string name in new[] { "bob", "dave" })
             {
                 TempSourceFolder home = SourceFolder(name + "Home", null, name + ".txt");

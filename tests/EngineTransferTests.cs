@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Sync.MigrationEngine;
+using MeldaRix.Sync.MigrationEngine.Cache;
 using MeldaRix.Sync.MigrationEngine.Source;
 using Onboard.UI.ThirdPartySources.DiskFileSystem;
 using Xunit;
@@ -145,6 +146,33 @@ namespace Onboard.Tests
             cancellation.Cancel();
             await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
             Assert.Contains(_root, File.ReadAllText(Logger.GetFailureLogFilePath(_logKey, "Src")));
+        }
+
+        [Fact]
+        public async Task TheCachePoolServesRequestsInArrivalOrder()
+        {
+            var pool = new ByteCountPool(10);
+            Task<IPooledResource<long>> large, small;
+            using (await pool.Allocate(6, CancellationToken.None))
+            {
+                large = pool.Allocate(6, CancellationToken.None);
+                small = pool.Allocate(3, CancellationToken.None);
+                Assert.False(large.IsCompleted);
+                Assert.False(small.IsCompleted);
+            }
+            Assert.True(large.IsCompleted && small.IsCompleted);
+        }
+
+        [Fact]
+        public async Task EachDifferStopsOnItsOwnToken()
+        {
+            ThrottledMeldaRixClient client = await TestCloud.SignInAsync();
+            var cancelled = new MeldaRixDiff(client, null, new CancellationToken(true), new MeldaRixDiffConfig());
+            // As a second transfer or analysis does while the first still runs.
+            new MeldaRixDiff(client, null, CancellationToken.None, new MeldaRixDiffConfig());
+
+            var home = new Folder { url = await HomeAsync(client) };
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled.Diff(new DiskFolder(new DirectoryInfo(_root), null), home));
         }
 
         private async Task<TransferDetail> TransferAsync(IMeldaRixClient client, Uri destination, Action<SyncConfig> configure = null, string ignoredType = null, CancellationToken token = default(CancellationToken))

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using GalaSoft.MvvmLight.Messaging;
 using MeldaRix.Sync.MigrationEngine;
 using MeldaRix.Sync.MigrationEngine.Source;
+using Onboard.UI.Messages;
 using Onboard.UI.Resources;
 using Onboard.UI.Scheduler;
 using Onboard.UI.Services;
@@ -78,16 +81,17 @@ namespace Onboard.Tests
             form.AddTimeSlotCommand.Execute(DayOfWeek.Monday);
             Assert.Equal(3, monday.AccessSlotsList.Count);
             Assert.Equal(1, monday.AccessSlotsList[1].SelectedToHour.Hour);
+            Assert.True(monday.AccessSlotsList[1].ShowTimeSelection);
 
             DaySlotInfo fullDay = monday.AccessSlotsList[1];
             fullDay.IsFullDayAccess = true;
             Assert.Same(fullDay, monday.AccessSlotsList.Single());
             Assert.False(monday.NewSlotLinkEnabled);
-            Assert.True(fullDay.ShowTimeSelection);
+            Assert.False(fullDay.ShowTimeSelection);
 
             fullDay.IsFullDayAccess = false;
             Assert.True(monday.NewSlotLinkEnabled);
-            Assert.False(fullDay.ShowTimeSelection);
+            Assert.True(fullDay.ShowTimeSelection);
             Assert.Single(form.AccessDaysList[1].AccessSlotsList);
         }
 
@@ -105,6 +109,23 @@ namespace Onboard.Tests
             Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday }, details.AccessInfoDetails.Select(day => day.Day).ToArray());
             Assert.Equal(new[] { "12 AM - 9 AM, 12 PM - 12 AM", AppResources.AllDay, AppResources.NoAccess },
                 details.AccessInfoDetails.Select(day => day.AccessText));
+        }
+
+        [Fact]
+        public void AFinishedJobsSummaryShowsItsPermissionFailureLinkAtOnce()
+        {
+            var summary = new PostMigrationSummaryViewModel(new MessagingService());
+            var changed = new List<string>();
+            summary.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            UploadJob job = AddJob(UploadJobState.Complete, DateTime.Now);
+            string permissionLog = Logger.GetPermissionFailureLogFilePath(job.TransferDetail.LogFileNameKey, string.Empty);
+            Directory.CreateDirectory(Path.GetDirectoryName(permissionLog));
+            File.WriteAllText(permissionLog, "Error in applying permissions.");
+
+            Messenger.Default.Send(new ShowTransferDetailsMessage { UploadJob = job, ParentViewModel = new ParentBaseViewModel(new MessagingService()) });
+
+            Assert.True(summary.FailedPermissionLinkVisible);
+            Assert.Contains(nameof(summary.FailedPermissionLinkVisible), changed);
         }
 
         private UploadJob AddJob(UploadJobState state, DateTime scheduleTime)

@@ -6,8 +6,10 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Security.Authentication.OAuth2;
+using Onboard.UI.Controls.ViewModels;
 using Onboard.UI.Helpers;
 using Onboard.UI.Helpers.SpeedTest;
+using Onboard.UI.Lib.Commands;
 using Onboard.UI.Messages;
 using Onboard.UI.Resources;
 using Onboard.UI.Services;
@@ -80,6 +82,31 @@ namespace Onboard.Tests
             Assert.Single(received);
             var home = (Folder)await UploadService.Uploader.ApiClient.Items.Get(UploadService.Uploader.RootMeldaRixFolder.url).Expand("Children").ExecuteAsync();
             Assert.Equal(new[] { "My Files & Folders", "Shared Folders" }, home.Children.Select(c => c.Name).OrderBy(n => n));
+            UploadService.Uploader.DumpCredentials();
+        }
+
+        [Fact]
+        public async Task TheFolderTreeGivesAnEmptyFolderAnExpanderWhenARefreshFindsASubfolder()
+        {
+            await UploadService.Uploader.ConfigureClientWithAuthCode(new OAuthAuthorizationCode { Subdomain = "f" + Guid.NewGuid().ToString("N").Substring(0, 10), ApiControlPlane = "example.test" });
+            await UploadService.Uploader.MeldaRixLogin();
+            var tree = new FolderTreeViewModel(new MessagingService());
+            await ((DelegateAsyncCommand)tree.InitializeTreeViewModelCommand).ExecuteAsync();
+            FolderTreeViewModel personal = tree.Children.Single(node => node.FolderViewModel.Folder.Name == "My Files & Folders");
+            Folder empty = await UploadService.Uploader.ApiClient.Items.CreateFolder(personal.FolderViewModel.Folder.url, new Folder { Name = "Empty" }, false, false).ExecuteAsync();
+            Func<Func<bool>, Task> until = async done => { for (int i = 0; i < 100 && !done(); i++) await Task.Delay(50); };
+
+            personal.IsExpanded = true;
+            await until(() => personal.Children.Count == 1);
+            FolderTreeViewModel emptyNode = personal.Children.Single();
+            emptyNode.IsExpanded = true;
+            await until(() => !emptyNode.HasChildren);
+            Assert.False(emptyNode.HasChildren);
+
+            await UploadService.Uploader.ApiClient.Items.CreateFolder(empty.url, new Folder { Name = "Inner" }, false, false).ExecuteAsync();
+            Messenger.Default.Send(new FolderActionMessage { FolderAction = FolderAction.Refresh, FolderId = empty.Id, DisplayError = false });
+            await until(() => emptyNode.Children.Count == 1);
+            Assert.True(emptyNode.HasChildren);
             UploadService.Uploader.DumpCredentials();
         }
 

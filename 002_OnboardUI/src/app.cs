@@ -100,6 +100,11 @@ namespace Onboard.UI
 
                 bool isDevTesting = Globals.IsDevTestingMode();
                 SetupEnvironment(isDevTesting, autoStart);
+                // SetupEnvironment has already shut the app down when no environment was chosen.
+                if (EnvironmentManager.SelectedEnvironment == null)
+                {
+                    return;
+                }
 
                 if (!autoStart)
                 {
@@ -144,13 +149,13 @@ namespace Onboard.UI
             SchedulerArgumentsProvider.ArgumentsFromWindowsScheduler = arguments;
             var instances = ProcessInfoHelper.GetRunningInstancesOfThisExecutable();
             var instancesCount = instances.Length;
-            // The count includes this process: 1 means no other copy, and 2 means one other copy
+            // The count includes this process: 1 means no other copy, and more means another copy
             // to hand the arguments to.
             if (instancesCount == 1)
             {
                 await HandleNormalStart(eventArgs, true);
             }
-            else if (instancesCount == 2)
+            else
             {
                 // This path skips HandleNormalStart, so the logger is started here.
                 Logger.InitializeAppLogger("Migration Tool", "SFMT");

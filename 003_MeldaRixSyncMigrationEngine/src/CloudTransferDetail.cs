@@ -89,6 +89,7 @@ namespace MeldaRix.Sync.MigrationEngine
             // keeps counting from where the earlier one left off.
             existingDetails._timeElapsedTillPreviousLap = existingDetails._timeElapsedTillCurrentLap;
             existingDetails._timeElapsedTillCurrentLap = TimeSpan.Zero;
+            existingDetails._startTime = DateTime.MinValue;
             _currentInstance = existingDetails;
         }
 

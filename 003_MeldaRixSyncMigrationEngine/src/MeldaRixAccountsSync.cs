@@ -164,19 +164,19 @@ namespace MeldaRix.Sync.MigrationEngine
         private async Task UpgradeClientToUser(string emailId)
         {
             // The destination client list is fetched lazily, so runs that never hit a conflict
-            // make no call. If the feed contains two clients with the same address, Add throws
-            // here, outside the try block.
-            if (ClientsOnDestination == null)
-            {
-                ClientsOnDestination = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-                ODataFeed<Contact> clients = await _api.Accounts.GetClients().ExecuteAsync(_token);
-                foreach (Contact client in clients.Feed)
-                {
-                    ClientsOnDestination.Add(client.Email, client.Id);
-                }
-            }
+            // make no call. A failed fetch is logged below and tried again on the next upgrade;
+            // of two clients with the same address, the later one is kept.
             try
             {
+                if (ClientsOnDestination == null)
+                {
+                    ODataFeed<Contact> clients = await _api.Accounts.GetClients().ExecuteAsync(_token);
+                    ClientsOnDestination = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+                    foreach (Contact client in clients.Feed)
+                    {
+                        ClientsOnDestination[client.Email] = client.Id;
+                    }
+                }
                 // An address that is not a client on the destination is left unchanged without
                 // logging.
                 if (ClientsOnDestination.ContainsKey(emailId) == true)

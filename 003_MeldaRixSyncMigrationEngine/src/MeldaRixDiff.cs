@@ -57,10 +57,10 @@ namespace MeldaRix.Sync.MigrationEngine
         /// </summary>
         public static IFileCache _fileCache;
         /// <summary>
-        /// The static hash methods check this token rather than the one passed in as a parameter.
+        /// This instance's token; the static hash methods check the token passed to them.
         /// </summary>
-        private static CancellationToken _cancellationToken;
-        private static Uri _allSharedFolderUri;
+        private CancellationToken _cancellationToken;
+        private Uri _allSharedFolderUri;
         
         static MeldaRixDiff()
         {
@@ -224,7 +224,7 @@ namespace MeldaRix.Sync.MigrationEngine
 
         public static async Task<bool> CompareHash(ISourceFile file, File sfFile, UploadMethod method, CancellationToken cancellationToken)
         {
-            _cancellationToken.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             return await CompareHash(await GetFileHash(file, cancellationToken).ConfigureAwait(false), sfFile, method, cancellationToken);
         }
 
@@ -234,7 +234,7 @@ namespace MeldaRix.Sync.MigrationEngine
         /// </summary>
         public static async Task<bool> CompareHash(string sourceFileHash, File sfFile, UploadMethod method, CancellationToken cancellationToken)
         {
-            _cancellationToken.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             var result = string.Compare(sourceFileHash, sfFile.Hash, StringComparison.CurrentCultureIgnoreCase) == 0;
             if (!result)
             {
@@ -256,23 +256,23 @@ namespace MeldaRix.Sync.MigrationEngine
         /// </summary>
         public static async Task<string> GetFileHash(ISourceFile file, CancellationToken cancellationToken)
         {
-            _cancellationToken.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             try
             {
                 using (var md5 = System.Security.Cryptography.MD5.Create())
                 {
                     if (_fileCache != null)
                     {
-                        using (var cache = await _fileCache.Cache(file, _cancellationToken).ConfigureAwait(true))
+                        using (var cache = await _fileCache.Cache(file, cancellationToken).ConfigureAwait(true))
                         {
-                            using (var stream = await cache.GetContent(_cancellationToken))
+                            using (var stream = await cache.GetContent(cancellationToken))
                             {
                                 return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty).ToLower();
                             }
                         }
                     }
 
-                    using (var stream = await file.GetContent(_cancellationToken))
+                    using (var stream = await file.GetContent(cancellationToken))
                     {
                         return BitConverter.ToString(await Task.FromResult(md5.ComputeHash(stream))).Replace("-", string.Empty).ToLower();
                     }
@@ -291,9 +291,9 @@ namespace MeldaRix.Sync.MigrationEngine
         /// <summary>
         /// Hashes from the stream's current position to its end and leaves the stream open.
         /// </summary>
-        public static string GetFileHash(System.IO.Stream fileStream)
+        public static string GetFileHash(System.IO.Stream fileStream, CancellationToken cancellationToken)
         {
-            _cancellationToken.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             using (var md5 = System.Security.Cryptography.MD5.Create())
             {
 

@@ -31,10 +31,9 @@ namespace MeldaRix.Sync.MigrationEngine
         private readonly MeldaRixDiff _differ;
         private MeldaRixUploader _uploader;
         /// <summary>
-        /// Static, so every instance shares one cache and the last constructor to run replaces it
-        /// for all of them.
+        /// This instance's own cache, so a later instance cannot replace it.
         /// </summary>
-        private static IFileCache _cache;
+        private IFileCache _cache;
         private bool _migrateDataOnly = true;
         private IProgress<ProgressValue> _progressBarWorker;
         private CancellationToken _cancellationToken;
@@ -1011,7 +1010,7 @@ namespace MeldaRix.Sync.MigrationEngine
                             // retry the upload process.
                             using (var stream = await cachedFile.GetContent(_cancellationToken))
                             {
-                                sourceFileHash = MeldaRixDiff.GetFileHash(stream);
+                                sourceFileHash = MeldaRixDiff.GetFileHash(stream, _cancellationToken);
                             }
 
                             if (_syncConfig.MigrateMetadata)

@@ -97,10 +97,14 @@ namespace MeldaRix.Sync.MigrationEngine
             // no zone info assigned, uploads will fail!
             await EnsureFolderHasZoneServices(parent);
 
-            // The size cut-off is strict: a file of exactly 8 MB takes the threaded path.
-            if (file.Size < STANDARD_UPLOADER_MAX_FILE_SIZE)
-                return await UploadStandard(file, await file.GetContent(cancellationToken), parent, progress, cancellationToken);
-            return await UploadThreaded(file, await file.GetContent(cancellationToken), parent, progress, cancellationToken);
+            // The size cut-off is strict: a file of exactly 8 MB takes the threaded path. The
+            // content stream is closed once the upload ends, whether or not it succeeded.
+            using (Stream content = await file.GetContent(cancellationToken))
+            {
+                if (file.Size < STANDARD_UPLOADER_MAX_FILE_SIZE)
+                    return await UploadStandard(file, content, parent, progress, cancellationToken);
+                return await UploadThreaded(file, content, parent, progress, cancellationToken);
+            }
         }
 
         /// <summary>
@@ -140,9 +144,12 @@ namespace MeldaRix.Sync.MigrationEngine
             await EnsureFolderHasZoneServices(parent);
 
             // Same rule as the other overload, using the cached copy's size and content.
-            if (file.Size < STANDARD_UPLOADER_MAX_FILE_SIZE)
-                return await UploadStandard(file.SourceFile, await file.GetContent(cancellationToken), parent, progress, cancellationToken);
-            return await UploadThreaded(file.SourceFile, await file.GetContent(cancellationToken), parent, progress, cancellationToken);
+            using (Stream content = await file.GetContent(cancellationToken))
+            {
+                if (file.Size < STANDARD_UPLOADER_MAX_FILE_SIZE)
+                    return await UploadStandard(file.SourceFile, content, parent, progress, cancellationToken);
+                return await UploadThreaded(file.SourceFile, content, parent, progress, cancellationToken);
+            }
         }
 
         /// <summary>

@@ -73,6 +73,7 @@ namespace MeldaRix.Sync.MigrationEngine
             existingDetails._allowedTimeRemainingForThisLap = TimeSpan.Zero;
             existingDetails._timeElapsedTillPreviousLap = existingDetails._timeElapsedTillCurrentLap;
             existingDetails._timeElapsedTillCurrentLap = TimeSpan.Zero;
+            existingDetails._startTime = DateTime.MinValue;
             _currentInstance = existingDetails;
         }
 

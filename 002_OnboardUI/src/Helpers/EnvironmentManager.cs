@@ -25,9 +25,9 @@ namespace Onboard.UI.Helpers
         public const String LogsUploadSharedFolderIdInternal = "YOUR_INTERNAL_LOGS_FOLDER_ID";
         public const String LogsUploadSharedFolderIdLive = "YOUR_LIVE_LOGS_FOLDER_ID";
 
-        public const String UpgradeUrlLive = "http://dl.meldarix.com/SFMT";
-        public const String UpgradeUrlStage = "http://dl.meldarix.com/SFMT";
-        public const String UpgradeUrlTest = "http://dl.meldarix.com/SFMT";
+        public const String UpgradeUrlLive = "https://dl.meldarix.com/SFMT";
+        public const String UpgradeUrlStage = "https://dl.meldarix.com/SFMT";
+        public const String UpgradeUrlTest = "https://dl.meldarix.com/SFMT";
 
         public static void SetEnvironment(Environment environment)
         {

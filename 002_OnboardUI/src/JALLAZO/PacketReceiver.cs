@@ -73,14 +73,18 @@ namespace Onboard.UI.JALLAZO
                             break;
                         }
 
-                        // A line without a numeric type prefix throws here, and the catch drops it
-                        // before waiting again.
+                        // A line without a numeric type prefix throws here, and the catch logs and
+                        // drops it before waiting again.
                         var packet = PacketSerializationHelper.Deserialize(line);
                         this._messagingService.SendMessage(new PacketReceivedMessage { Packet = packet });
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    // Logged, and a second's wait keeps a pipe that cannot be made from spinning
+                    // the loop.
+                    Logger.WriteAppLog("[PacketReceiver] Error: " + ex);
+                    Thread.Sleep(1000);
                 }
             }
         }

@@ -8,10 +8,7 @@ namespace Onboard.UI.Native
         public const int ERROR_SUCCESS = 0;
         public const int ERROR_FILE_NOT_FOUND = 2;
         public const int ERROR_PATH_NOT_FOUND = 3;
-        /// <summary>
-        /// Value 4 is the Win32 "too many open files" code, not the usual access-denied code.
-        /// </summary>
-        public const int ERROR_ACCESS_DENIED = 4;
+        public const int ERROR_ACCESS_DENIED = 5;
         public const int ERROR_NOT_ENOUGH_MEMORY = 8;
         public const int ERROR_OUTOFMEMORY = 14;
         public const int ERROR_HANDLE_DISK_FULL = 39;

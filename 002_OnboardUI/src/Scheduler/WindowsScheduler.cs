@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using MeldaRix.Sync.MigrationEngine;
@@ -76,11 +77,12 @@ namespace Onboard.UI.Scheduler
             IExecAction execAction = (IExecAction)task.Actions.Create(_TASK_ACTION_TYPE.TASK_ACTION_EXEC);
             execAction.Path = targetExecutable;
             StringBuilder argstosend = new StringBuilder();
-            // Every argument is followed by one space, so the string ends with a trailing space;
-            // arguments are not quoted, so one holding a space is split into two.
+            // Every argument is quoted and followed by one space, so the string ends with a trailing
+            // space; backslashes before a quote or the end are doubled and quotes escaped, so the
+            // program gets each argument back whole, spaces included.
             foreach (var item in arguments)
             {
-                argstosend.Append(item);
+                argstosend.Append("\"" + Regex.Replace(Regex.Replace(item, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"");
                 argstosend.Append(" ");
             }
             execAction.Arguments = argstosend.ToString();

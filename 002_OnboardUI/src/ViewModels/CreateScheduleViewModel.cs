@@ -364,9 +364,9 @@ namespace Onboard.UI.ViewModels
 									
 								if (currSlot.SelectedToHour.Hour > mergedSlot.SelectedToHour.Hour)
 								{
-									// Widens the merged slot by changing its selected end HourInfo
-									// in place.
-									mergedSlot.SelectedToHour.Hour = currSlot.SelectedToHour.Hour;
+									// Widens the merged slot by selecting the later end hour from its
+									// own list, which holds every hour after its start.
+									mergedSlot.SelectedToHour = mergedSlot.ToHoursList.First(hour => hour.Hour == currSlot.SelectedToHour.Hour);
 								}
 							}
 							else

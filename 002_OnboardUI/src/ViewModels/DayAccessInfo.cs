@@ -27,9 +27,9 @@ namespace Onboard.UI.ViewModels
             set
             {
                 _isFullDayAcess = value;
-                // ShowTimeSelection takes the value just set, so whichever of the two flags was
-                // set last decides it.
-                ShowTimeSelection = value;
+                // ShowTimeSelection takes the opposite of the value just set, so whichever of the
+                // two flags was set last decides it.
+                ShowTimeSelection = !value;
                 // DayAccessInfo listens for this name to collapse the day to this single slot.
                 OnPropertyChanged("IsFullDayAccess");
             }
@@ -46,7 +46,7 @@ namespace Onboard.UI.ViewModels
             set
             {
                 _isNoAcess = value;
-                ShowTimeSelection = value;
+                ShowTimeSelection = !value;
                 OnPropertyChanged("IsNoAccess");
             }
         }

@@ -289,9 +289,9 @@ namespace Onboard.UI.ViewModels
             // restarted copy would find it held.
             App.ReleaseSingleInstanceMutex();
             Application.Current.MainWindow.Hide();
-            // Starts a new instance by process name to show the login screen, then closes the log
-            // and shuts down this one.
-            Process.Start(Process.GetCurrentProcess().ProcessName);
+            // Starts a new instance from this executable's path to show the login screen, then
+            // closes the log and shuts down this one.
+            Process.Start(Process.GetCurrentProcess().MainModule.FileName);
             Logger.CloseAppLog();
             Application.Current.MainWindow.Close();
             Application.Current.Shutdown();

@@ -101,10 +101,8 @@ namespace Onboard.UI.ViewModels
         {
             // Sorts a snapshot so the scheduler's own collection keeps its order.
             List<UploadJob> jobs = JobScheduler.Current.UploadJobsObservableCollection.ToList();
-            // Jobs are ordered by state priority first, then by earlier ScheduleTime. The comparer
-            // never returns 0, so equal schedule times come out in an order that depends on the
-            // sort and not on the data.
-            jobs.Sort((job1, job2) => job1.UploadJobState != job2.UploadJobState ? (GetJobQueuePriority(job1.UploadJobState) < GetJobQueuePriority(job2.UploadJobState) ? -1 : 1) : (job1.ScheduleTime < job2.ScheduleTime ? -1 : 1));
+            // Jobs are ordered by state priority first, then by earlier ScheduleTime.
+            jobs.Sort((job1, job2) => job1.UploadJobState != job2.UploadJobState ? (GetJobQueuePriority(job1.UploadJobState) < GetJobQueuePriority(job2.UploadJobState) ? -1 : 1) : job1.ScheduleTime.CompareTo(job2.ScheduleTime));
 
             // Clearing and re-adding fires a Reset and then one Add per job, so bound views redraw
             // the whole list on every change.

@@ -31,7 +31,17 @@ namespace Onboard.UI.ViewModels
             }
         }
 
-        public BaseViewModel ScheduleDetailsViewModel { get; private set; }
+        private BaseViewModel _scheduleDetailsViewModel;
+
+        public BaseViewModel ScheduleDetailsViewModel
+        {
+            get { return _scheduleDetailsViewModel; }
+            private set
+            {
+                _scheduleDetailsViewModel = value;
+                OnPropertyChanged(nameof(ScheduleDetailsViewModel));
+            }
+        }
 
         private ParentBaseViewModel ParentViewModel { get; set; }
 
@@ -111,12 +121,8 @@ namespace Onboard.UI.ViewModels
             }
           
             CurrentProgressPanelViewModel = new PendingJobProgressViewModel(uploadJob, _messagingService);
-            // ScheduleDetailsViewModel is not reset when there is no schedule info, so it keeps
-            // the value from the previously shown job. Its setter raises no change notification.
-            if (uploadJob.ScheduleInfo != null)
-            {
-                ScheduleDetailsViewModel = new ScheduleDetailsViewModel(_messagingService, uploadJob.SchedulerId);
-            }
+            // A job without schedule info shows no schedule details.
+            ScheduleDetailsViewModel = uploadJob.ScheduleInfo != null ? new ScheduleDetailsViewModel(_messagingService, uploadJob.SchedulerId) : null;
         }
     }
 }

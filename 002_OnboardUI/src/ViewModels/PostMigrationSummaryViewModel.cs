@@ -25,7 +25,6 @@ namespace Onboard.UI.ViewModels
         public string DestinationPath { get; private set; }
         public bool IsDestinationValid { get; private set; }
         public bool JobFailed { get; private set; }
-        public bool FailedPermissionLinkVisible { get; private set; }
         public ICommand OpenCompletedListCommand { get; private set; }
         public ICommand OpenFailedListCommand { get; private set; }
         public ICommand OpenCancelledListCommand { get; private set; }
@@ -56,6 +55,17 @@ namespace Onboard.UI.ViewModels
             {
                 _failedItemsLinkVisible = value;
                 OnPropertyChanged("FailedItemsLinkVisible");
+            }
+        }
+
+        private bool _failedPermissionLinkVisible;
+        public bool FailedPermissionLinkVisible
+        {
+            get => _failedPermissionLinkVisible;
+            private set
+            {
+                _failedPermissionLinkVisible = value;
+                OnPropertyChanged("FailedPermissionLinkVisible");
             }
         }
 
@@ -300,9 +310,7 @@ namespace Onboard.UI.ViewModels
         }
 
         /// <summary>
-        /// With no logger key all three item links are hidden, but FailedPermissionLinkVisible
-        /// keeps its previous value. It also raises no change notification, so the binding sees
-        /// only the value present when it was first read.
+        /// With no logger key all four links are hidden.
         /// </summary>
         private void SetVisibilityOfFilesLinks()
         {
@@ -312,6 +320,7 @@ namespace Onboard.UI.ViewModels
                 this.CompleteItemsLinkVisible = false;
                 this.CanceledItemsLinkVisible = false;
                 this.FailedItemsLinkVisible = false;
+                this.FailedPermissionLinkVisible = false;
                 return;
             }
 

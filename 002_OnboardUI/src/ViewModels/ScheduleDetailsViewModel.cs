@@ -89,7 +89,7 @@ namespace Onboard.UI.ViewModels
 				// All day wins over no access, so a day holding both a full-day and a no-access
 				// slot still reads as all day.
 				string accessSlotsText = string.Empty;
-				if (allDay)
+				if (allDay || (!noAccess && dayAccessTimeSlots.Length == 0))
 				{
 					accessSlotsText = AppResources.AllDay;
 				}

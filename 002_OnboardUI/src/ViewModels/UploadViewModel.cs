@@ -316,6 +316,9 @@ namespace Onboard.UI.ViewModels
 
         private async Task RunUploadJob(UploadJob uploadJob)
         {
+            // Reset before each lap, preconditions included, so a time stop from an earlier lap is
+            // not taken as a pause for this one.
+            _transferStoppedBecauseOfTimeConstraint = false;
             bool preconditionCheckStatus = await CheckForPreconditions(uploadJob);
 
             if (!preconditionCheckStatus)
@@ -323,9 +326,6 @@ namespace Onboard.UI.ViewModels
                 Logger.WriteInfoLog("[RunUploadJob] Preconditions failed.").Forget();
                 return;
             }
-            // Reset before each lap so a time stop from an earlier lap is not taken as a pause for
-            // this one.
-            _transferStoppedBecauseOfTimeConstraint = false;
 
             TimeSpan allowedDuration = uploadJob.GetDurationItCanRunForFromNow();
             await Logger.WriteInfoLog("[DoMigration] Allowed duration: {0}", allowedDuration);
@@ -379,20 +379,26 @@ namespace Onboard.UI.ViewModels
 
             TransferStatusModel.StartTransfer(allowedDuration);
 
-            if (uploadJob.MigrationType != MigrationType.WithOwnershipToPersonalFolders)
+            try
             {
-                await this.MigrateOnlyData(uploadJob);
+                if (uploadJob.MigrationType != MigrationType.WithOwnershipToPersonalFolders)
+                {
+                    await this.MigrateOnlyData(uploadJob);
+                }
+                else
+                {
+                    await this.MigrateDataWithPermissions(uploadJob);
+                }
             }
-            else
+            finally
             {
-                await this.MigrateDataWithPermissions(uploadJob);
-            }
-
-            if (transferAllowedTimeTimer != null)
-            {
-                transferAllowedTimeTimer.Stop();
-                transferAllowedTimeTimer.Dispose();
-                transferAllowedTimeTimer = null;
+                // Stopped however the lap ends, so it cannot cancel a later job.
+                if (transferAllowedTimeTimer != null)
+                {
+                    transferAllowedTimeTimer.Stop();
+                    transferAllowedTimeTimer.Dispose();
+                    transferAllowedTimeTimer = null;
+                }
             }
         }
 
@@ -442,6 +448,7 @@ namespace Onboard.UI.ViewModels
                     Logger.WriteFailureLog("Could not connect to active directory: " + ex.Message).Forget();
                     _reasonForFailure = AppResources.ConnectionToADError + " : " + ex.Message;
                     _actionRequiredAfterFailure = AppResources.ConnectionToADErrorAction;
+                    return false;
                 }
                 // Copies the job's list of accounts missing on MeldaRix into the shared config
                 // view model, which the migration engines read.

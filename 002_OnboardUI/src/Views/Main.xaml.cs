@@ -133,13 +133,14 @@ namespace Onboard.UI.Views
         }
 
         /// <summary>
-        /// async void so the handler can await logging; e.Handled is never set, so the dispatcher
-        /// still treats the exception as unhandled after this returns.
+        /// async void so the handler can await logging; e.Handled is set before the first await, so
+        /// the dispatcher leaves the process up while the crash is recorded, reported and shown.
         /// </summary>
         private async void MainUnhandledException(
             Object sender,
             DispatcherUnhandledExceptionEventArgs e)
         {
+            e.Handled = true;
             try
             {
                 await Logger.WriteAppLog(

@@ -23,8 +23,9 @@ namespace MeldaRix.Sync.MigrationEngine.Cache
         {
             lock (queue)
             {
-                // An immediate grant happens here even when others are queued.
-                if (pool.CanAllocate(resourceRequest))
+                // An immediate grant happens only when nobody is queued, so a new request never
+                // overtakes a waiting one.
+                if (queue.Count == 0 && pool.CanAllocate(resourceRequest))
                 {
                     Resource allocated = pool.Allocate(resourceRequest);
                     return Task.FromResult((IPooledResource<Resource>)new FCFSReleaser(this, allocated));

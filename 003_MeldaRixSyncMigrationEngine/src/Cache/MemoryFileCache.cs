@@ -37,7 +37,7 @@ namespace MeldaRix.Sync.MigrationEngine.Cache
             using(Stream source = await file.GetContent(cancellationToken))
             using(Stream target = buffer.GetStream())
             {
-                await source.CopyToAsync(target);
+                await source.CopyToAsync(target, 81920, cancellationToken);
             }
 
             return buffer;

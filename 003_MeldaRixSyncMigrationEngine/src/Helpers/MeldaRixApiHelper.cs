@@ -45,7 +45,12 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
             var responseStream = MakeRESTCall(sfClient, "/ActiveDirectory/Groups", "GET");
 
             // Dynamic access means a missing JSON field only fails at runtime inside the loop.
-            dynamic obj = Newtonsoft.Json.JsonConvert.DeserializeObject(responseStream.ReadToEnd());
+            // Disposing the reader also releases the HTTP response.
+            dynamic obj;
+            using (responseStream)
+            {
+                obj = Newtonsoft.Json.JsonConvert.DeserializeObject(responseStream.ReadToEnd());
+            }
             //myData is a generic IEnumerable (backed by a JArray object)
 
             var myData = obj.value;

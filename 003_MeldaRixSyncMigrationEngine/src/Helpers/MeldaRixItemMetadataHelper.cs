@@ -21,9 +21,9 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
             DirectorySecurity folderSecurity = System.IO.Directory.GetAccessControl(fileOrFolderPath);
             // Create a dictionary that has the metadata properties that need to be uploaded against a folder
             Dictionary<string, string> folderMetadataMap = new Dictionary<string, string>();
-            // Translating the owner SID to an NTAccount throws if the SID cannot be mapped to an
-            // account name.
-            folderMetadataMap.Add("CreatedBy", folderSecurity.GetOwner(typeof(SecurityIdentifier)).Translate(typeof(NTAccount)).ToString());
+            // An owner SID that maps to no account name, such as a deleted account's, is sent as
+            // the SID itself.
+            folderMetadataMap.Add("CreatedBy", new IdentityReferenceCollection { folderSecurity.GetOwner(typeof(SecurityIdentifier)) }.Translate(typeof(NTAccount), false)[0].ToString());
             // The creation time is written with the current culture's default format, so the
             // stored text depends on the machine's locale.
             folderMetadataMap.Add("CreationTime", isFolder ? System.IO.Directory.GetCreationTime(fileOrFolderPath).ToString() : System.IO.File.GetCreationTime(fileOrFolderPath).ToString());

@@ -28,9 +28,9 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
         {
             get
             {
-                // Exchanging the field with its own value gives an interlocked read, so migration
-                // workers on other threads see the flag once the analysis task sets it.
-                return Interlocked.Exchange(ref _intForIsAnalysisDoneBool, _intForIsAnalysisDoneBool) != 0;
+                // A compare-exchange that never changes the field gives an interlocked read, so
+                // migration workers on other threads see the flag once the analysis task sets it.
+                return Interlocked.CompareExchange(ref _intForIsAnalysisDoneBool, 0, 0) != 0;
             }
             set
             {
@@ -259,7 +259,16 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
             {
                 if (_folderMigrateQueue.TryDequeue(out var transferInfo))
                 {
-                    await MigrateFolderWithPermission(transferInfo, _meldaRixClient);
+                    // A user whose sync throws is logged and skipped, so the worker goes on with
+                    // the rest.
+                    try
+                    {
+                        await MigrateFolderWithPermission(transferInfo, _meldaRixClient);
+                    }
+                    catch (Exception ex) when (!(ex is OperationCanceledException))
+                    {
+                        await Logger.WriteFailureLog($"CloudSyncToIndividual::MigrateAllFoldersWithPermission Failed to migrate user: {transferInfo.emailId} {ex.Message}");
+                    }
                 }
                 else
                 {
@@ -302,8 +311,8 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
             ReportProgress(progress);
 
             await meldaRixSync.SyncDataFromCloudSource(true, true, true);
-            // This state change is not reported again after the sync finishes.
             progress.FileState = ProgressValue.State.Complete;
+            ReportProgress(progress);
         }
 
         internal void ReportProgress(ProgressValue progress)

@@ -122,7 +122,7 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
                     var res = await apiClient.AccessControls.CreateByItem(meldaRixFolderUri, accessControl, false,
                         false).ExecuteAsync(cancellationToken);
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is OperationCanceledException))
                 {
 
                     // Only the exception message is logged; the principal that failed is not

@@ -125,9 +125,9 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
             if (CheckAccountsNotPresentOnMeldarixList(domainId) == null)
             {
                 var newAccount = new CurrentToNewSfAccount { AccountType = accountType, CurrentAccount = domainAccount };
-                AccountsNotPresentOnMeldarixList.TryAdd(domainId, newAccount);
-
-                if (AccountNotPresentOnSfFoundEvent != null)
+                // Of two threads reporting the same id at once, only the one that adds it raises the
+                // event.
+                if (AccountsNotPresentOnMeldarixList.TryAdd(domainId, newAccount) && AccountNotPresentOnSfFoundEvent != null)
                 {
                     AccountNotPresentOnSfFoundEvent(new AccountNotPresentOnSfEventArgs { DomainId = domainId, CurrentToNewSfAccount = newAccount });
                 }

@@ -87,9 +87,8 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
         private int _intForIsAnalysisDoneBool = 0;
         private bool IsAnalysisDone
         {
-            // Exchanging the field with its own current value acts as an atomic read that leaves
-            // the value unchanged.
-            get { return Interlocked.Exchange(ref this._intForIsAnalysisDoneBool, this._intForIsAnalysisDoneBool) != 0; }
+            // A compare-exchange that never changes the field acts as an atomic read.
+            get { return Interlocked.CompareExchange(ref this._intForIsAnalysisDoneBool, 0, 0) != 0; }
             set { Interlocked.Exchange(ref this._intForIsAnalysisDoneBool, (value == true ? 1 : 0)); }
         }
 
@@ -282,7 +281,16 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
             {
                 if (_folderMigrateQueue.TryDequeue(out FolderMigrationInfo folderMigrationInfo))
                 {
-                    await MigrateFolderWithPermission(folderMigrationInfo.SourceFolderPermissionInfo, _meldaRixClient);
+                    // A folder whose migration throws is logged and skipped, so the worker goes on
+                    // with the rest.
+                    try
+                    {
+                        await MigrateFolderWithPermission(folderMigrationInfo.SourceFolderPermissionInfo, _meldaRixClient);
+                    }
+                    catch (Exception ex) when (!(ex is OperationCanceledException))
+                    {
+                        await Logger.WriteFailureLog($"SyncToIndividuals::MigrateAllFoldersWithPermission Failed to migrate folder: {folderMigrationInfo.SourceFolderPermissionInfo.SourceFolder.DisplayName} {ex.Message}");
+                    }
                 }
                 else
                 {

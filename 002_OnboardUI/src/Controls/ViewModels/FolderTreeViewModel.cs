@@ -27,8 +27,8 @@ namespace Onboard.UI.Controls.ViewModels
         private bool _isExpanded;
         private bool _isSelected;
         /// <summary>
-        /// Starts true so a node whose subfolders are not loaded yet still shows an expander. Only
-        /// UpdateSubFolders sets it false, when no subfolder passes the filter.
+        /// Starts true so a node whose subfolders are not loaded yet still shows an expander.
+        /// UpdateSubFolders sets it from whether any subfolder passes the filter.
         /// </summary>
         private bool _hasChildren = true;
         private bool _isRootFolder;
@@ -165,6 +165,12 @@ namespace Onboard.UI.Controls.ViewModels
 
         private void UnregisterMessages()
         {
+            // Loaded descendants are dropped with this node, so they stop acting on messages too.
+            foreach (var child in Children)
+            {
+                child.UnregisterMessages();
+            }
+
             // Only the root registered the app-wide messages, so only the root drops them.
             if (_isRootFolder)
             {
@@ -322,10 +328,7 @@ namespace Onboard.UI.Controls.ViewModels
             }
             // The count is taken before the per-child loads, so it counts folders that passed the
             // filter, whether or not they loaded.
-            if(subFoldersFeed.Count == 0)
-            {
-                HasChildren = false;
-            }
+            HasChildren = subFoldersFeed.Count != 0;
         }
 
         private async Task RecieveHomeFolderSetMessage(HomeFolderSetMessage action)
@@ -373,6 +376,7 @@ namespace Onboard.UI.Controls.ViewModels
             {
                 //remove non-shared-folder (shared with me | shared folder) 
                 var sharedFolders = Children.Where(folder => IsSharedFolder(folder.FolderViewModel.DisplayName)).ToList();
+                Children.Except(sharedFolders).ToList().ForEach(folder => folder.UnregisterMessages());
                 Children.Clear();
                 sharedFolders.ForEach(folder => Children.Add(folder));
             }
@@ -522,11 +526,15 @@ namespace Onboard.UI.Controls.ViewModels
         }
 
         /// <summary>
-        /// Needs a parent node, so only child nodes can be removed this way. It also unsubscribes
-        /// the node from folder actions.
+        /// Only child nodes can be removed; the root, which has no parent node, is left as it is.
+        /// It also unsubscribes the node from folder actions.
         /// </summary>
         private void RemoveFolder()
         {
+            if (ParentFolderTreeViewModel == null)
+            {
+                return;
+            }
             ParentFolderTreeViewModel.DeleteChildFolder(this);
             Messenger.Default.Unregister<FolderActionMessage>(this);
         }

@@ -149,8 +149,8 @@ namespace Onboard.UI.Controls.ViewModels
         }
 
         /// <summary>
-        /// Toggles pause state; the kill-switch handlers also call this, relying on the current
-        /// state to pick the direction.
+        /// Toggles pause state; the kill-switch handlers call this only when the state is not
+        /// already the one they need.
         /// </summary>
         protected void PauseTransfer(object obj)
         {
@@ -179,9 +179,11 @@ namespace Onboard.UI.Controls.ViewModels
 
             IsKillSwitched = true;
             IsInProgress = false;
-            // Since IsKillSwitched was false, this normally pauses; if the user had already
-            // paused, it resumes instead.
-            PauseTransfer(null);
+            // A transfer the user had already paused stays paused.
+            if (!_pauseToken.IsPaused)
+            {
+                PauseTransfer(null);
+            }
             RetryAttempts++;
             ErrorMessage = String.Format(AppResources.KillSwitchMessage, RetryAttempts);
             TimeSpan time = TimeSpan.FromSeconds(e.WaitTime);
@@ -205,14 +207,16 @@ namespace Onboard.UI.Controls.ViewModels
         }
 
         /// <summary>
-        /// Resumes by toggling the pause; this assumes the transfer is still paused from the
-        /// kill-switch handler.
+        /// Resumes by toggling the pause when the transfer is paused, whoever paused it.
         /// </summary>
         private void HandleResumeKillSwitchEvent(object sender, KillSwitchEventArgs e)
         {
             IsKillSwitched = false;
             IsInProgress = true;
-            PauseTransfer(null);
+            if (_pauseToken.IsPaused)
+            {
+                PauseTransfer(null);
+            }
             ErrorMessage = string.Empty;
             if(timer!=null)
             {
