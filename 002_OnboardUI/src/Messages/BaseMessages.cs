@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
-using Onboard.UI.JALLAZO.Packets;
+using Onboard.UI.Pipes.Packets;
 using Onboard.UI.ViewModels;
 using Onboard.UI.Scheduler;
 using MeldaRix.Sync.MigrationEngine;
@@ -16,7 +16,7 @@ namespace Onboard.UI.Messages
     class PacketReceivedMessage : BaseMessage
     {
         /// <summary>
-        /// Carries a packet received over JALLAZO to its subscribers.
+        /// Carries a packet received over the named pipe to its subscribers.
         /// </summary>
         public IPacket Packet { get; set; }
     }

@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight.Messaging;
 using Onboard.UI.Controls.ViewModels;
 using Onboard.UI.Helpers;
-using Onboard.UI.JALLAZO.Packets;
+using Onboard.UI.Pipes.Packets;
 using Onboard.UI.Lib.Commands;
 using Onboard.UI.Messages;
 using Onboard.UI.Models;

@@ -1,11 +1,11 @@
-using Onboard.UI.JALLAZO.Packets;
+using Onboard.UI.Pipes.Packets;
 using MeldaRix.Sync.MigrationEngine;
 using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Security.Principal;
 
-namespace Onboard.UI.JALLAZO
+namespace Onboard.UI.Pipes
 {
     internal static class PacketSender
     {

@@ -1,4 +1,4 @@
-namespace Onboard.UI.JALLAZO.Packets
+namespace Onboard.UI.Pipes.Packets
 {
     /// <summary>
     /// A message that travels as a string; Deserialize must read what Serialize writes.

@@ -1,6 +1,6 @@
 using Onboard.UI.Scheduler;
 
-namespace Onboard.UI.JALLAZO.Packets
+namespace Onboard.UI.Pipes.Packets
 {
     internal class SchedulerArgumentsPacket : IPacket
     {

@@ -1,4 +1,4 @@
-namespace Onboard.UI.JALLAZO.Packets
+namespace Onboard.UI.Pipes.Packets
 {
     /// <summary>
     /// Has no payload, so the packet type alone carries the request.

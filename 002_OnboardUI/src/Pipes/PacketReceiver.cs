@@ -9,7 +9,7 @@ using System.Security.Principal;
 using System.Threading;
 using Unity;
 
-namespace Onboard.UI.JALLAZO
+namespace Onboard.UI.Pipes
 {
     /// <summary>
     /// Listens on a named pipe for packets from another copy of the tool and republishes each one

@@ -1,6 +1,6 @@
 using System;
 
-namespace Onboard.UI.JALLAZO.Packets
+namespace Onboard.UI.Pipes.Packets
 {
     internal static class PacketFactory
     {

@@ -1,6 +1,6 @@
-using Onboard.UI.JALLAZO.Packets;
+using Onboard.UI.Pipes.Packets;
 
-namespace Onboard.UI.JALLAZO
+namespace Onboard.UI.Pipes
 {
     internal static class PacketSerializationHelper
     {
