@@ -5,9 +5,9 @@ namespace Onboard.UI.Messages
         /// <summary>
         /// The status is set only by the constructor, so a sent message keeps it.
         /// </summary>
-        public TransferProcessStati TransferProcessStatus { get; private set; }
+        public TransferProcessStatus TransferProcessStatus { get; private set; }
 
-        public TransferProcessMessage(TransferProcessStati transferProcessStatus)
+        public TransferProcessMessage(TransferProcessStatus transferProcessStatus)
         {
             this.TransferProcessStatus = transferProcessStatus;
         }

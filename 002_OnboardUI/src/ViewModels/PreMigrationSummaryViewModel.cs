@@ -674,7 +674,7 @@ namespace Onboard.UI.ViewModels
                     }
                 )
             });
-            _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStati.Started));
+            _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStatus.Started));
         }
 
         private void StartTheJob(UploadJob uploadJob)

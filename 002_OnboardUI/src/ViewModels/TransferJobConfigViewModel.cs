@@ -314,7 +314,7 @@ namespace Onboard.UI.ViewModels
             });
             // The upload-in-progress view is shown before the start message is sent, so the view
             // is already the child when the transfer begins.
-            _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStati.Started));
+            _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStatus.Started));
         }
 
         /// <summary>

@@ -172,7 +172,7 @@ namespace Onboard.UI.ViewModels
             _messagingService.SendMessage(new UploadDoneMessage { UploadJob = UploadService.Uploader.CurrentUploadJob });
             // Anything other than a user cancel is reported as UploadCompleted, which includes
             // failed runs.
-            _messagingService.SendMessage(new TransferProcessMessage(!_userCanceledJob ? TransferProcessStati.Completed : TransferProcessStati.Cancelled));
+            _messagingService.SendMessage(new TransferProcessMessage(!_userCanceledJob ? TransferProcessStatus.Completed : TransferProcessStatus.Cancelled));
 
             // Feedback is asked for only on jobs the user started directly, not on scheduled ones.
             if (UploadService.Uploader.CurrentUploadJob.UploadJobType == UploadJobType.DirectStart)
@@ -889,13 +889,13 @@ namespace Onboard.UI.ViewModels
             ParentViewModel.SubDescription = string.Empty;
             switch (action.TransferProcessStatus)
             {
-                case TransferProcessStati.Started:
+                case TransferProcessStatus.Started:
                     _userCanceledJob = false;
                     ParentViewModel.Description = AppResources.Upload_Short_Description_Transferring;
                     await this.StartUpload();
                     break;
 
-                case TransferProcessStati.Cancelled:
+                case TransferProcessStatus.Cancelled:
                     ParentViewModel.Description = AppResources.Upload_Short_Description_Transfer_Cancelled;
                     // Clears the flag so a new transfer can start. StartUpload clears it again
                     // when the migration returns.
@@ -903,13 +903,13 @@ namespace Onboard.UI.ViewModels
                     AnalyticsService.SendTrackEvent(AnalyticsService.Events.Transferring.Cancel);
                     break;
 
-                case TransferProcessStati.Paused:
+                case TransferProcessStatus.Paused:
                     ParentViewModel.Description = AppResources.Upload_Short_Description_Transfer_Paused;
                     UpdateButtons(paused: true);
                     AnalyticsService.SendTrackEvent(AnalyticsService.Events.Transferring.Pause);
                     break;
 
-                case TransferProcessStati.Resumed:
+                case TransferProcessStatus.Resumed:
                     ParentViewModel.Description = AppResources.Upload_Short_Description_Transferring;
                     UpdateButtons(paused: false);
                     AnalyticsService.SendTrackEvent(AnalyticsService.Events.Transferring.Resume);
@@ -993,7 +993,7 @@ namespace Onboard.UI.ViewModels
             });
             // The Started message leads to StartUpload. InitForTransfer has already run by this
             // point, so it returns early there.
-            _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStati.Started));
+            _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStatus.Started));
         }
 
         private void GoBackToBrowseView()

@@ -346,7 +346,7 @@ namespace Onboard.UI.Controls.ViewModels
 
         private async Task ReceiveTransferProcessMessage(TransferProcessMessage action)
         {
-            if (action.TransferProcessStatus == TransferProcessStati.Started)
+            if (action.TransferProcessStatus == TransferProcessStatus.Started)
             {
                 // Clear must come first. UpdateSubFolders adds nodes only when Children is empty,
                 // so old nodes would otherwise block the reload.

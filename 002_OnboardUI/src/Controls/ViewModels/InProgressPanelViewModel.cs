@@ -216,13 +216,13 @@ namespace Onboard.UI.Controls.ViewModels
         {
             switch (action.TransferProcessStatus)
             {
-                case TransferProcessStati.Started:
+                case TransferProcessStatus.Started:
                     IsInProgress = true;
                     break;
-                case TransferProcessStati.Paused:
+                case TransferProcessStatus.Paused:
                     IsInProgress = false;
                     break;
-                case TransferProcessStati.Resumed:
+                case TransferProcessStatus.Resumed:
                     IsInProgress = true;
                     break;
                 default:

@@ -157,12 +157,12 @@ namespace Onboard.UI.Controls.ViewModels
             if (!_pauseToken.IsPaused)
             {
                 _pauseToken.IsPaused = IsPaused = true;
-                _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStati.Paused));
+                _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStatus.Paused));
             }
             else
             {
                 _pauseToken.IsPaused = IsPaused = false;
-                _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStati.Resumed));
+                _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStatus.Resumed));
             }
         }
 
@@ -228,10 +228,10 @@ namespace Onboard.UI.Controls.ViewModels
         {
             switch (action.TransferProcessStatus)
             {
-                case TransferProcessStati.Started:
+                case TransferProcessStatus.Started:
                     IsInProgress = true;
                     break;
-                case TransferProcessStati.Cancelled:
+                case TransferProcessStatus.Cancelled:
                     IsInProgress = false;
                     break;
                 default:

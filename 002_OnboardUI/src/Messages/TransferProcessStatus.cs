@@ -3,7 +3,7 @@ namespace Onboard.UI.Messages
     /// <summary>
     /// Lifecycle states of a transfer process.
     /// </summary>
-    public enum TransferProcessStati
+    public enum TransferProcessStatus
     {
         New, 
         Started,
