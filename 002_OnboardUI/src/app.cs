@@ -252,7 +252,7 @@ namespace Onboard.UI
                 Helpers.Environment? lastSelectedEnv = EnvironmentManager.GetLastSelectedEnv();
                 // This reduces to the last selected environment if one was stored, otherwise Prod.
                 // Auto-started runs never show the server dialog and skip the null check below.
-                EnvironmentManager.SetEnvironment((lastSelectedEnv != null) ? ((lastSelectedEnv != null) ? lastSelectedEnv.GetValueOrDefault() : Helpers.Environment.Live) : Helpers.Environment.Live);
+                EnvironmentManager.SetEnvironment(lastSelectedEnv ?? Helpers.Environment.Live);
             }
             else
             {

@@ -29,11 +29,9 @@ namespace Onboard.UI.Helpers
                 File.Delete(zipFilePath);
             }
 
-            ZipArchive zip = null;
-
             try
             {
-                using (zip = ZipFile.Open(zipFilePath, ZipArchiveMode.Create))
+                using (ZipArchive zip = ZipFile.Open(zipFilePath, ZipArchiveMode.Create))
                 {
                     foreach (string file in files)
                     {

@@ -103,7 +103,7 @@ namespace Onboard.UI.Helpers
 
             try
             {
-                RegistryHelper.GetValue("last_environment", out lastSelectedEnv);
+                RegistryHelper.GetValue(RegistryNames.LAST_SELECTED_ENV, out lastSelectedEnv);
             }
             catch (Exception ex)
             {

@@ -20,11 +20,11 @@ namespace Onboard.UI.Helpers
         public static void ReportIssue()
         {
             // Arguments are the quoted user email, a space, then the logs folder id.
-            string unzipArgs = QuoteArgument(UploadService.Uploader.User.Email)
+            string reporterArgs = QuoteArgument(UploadService.Uploader.User.Email)
                 + " "
                 + Globals.LogsUploadSharedFolderId;
 
-            Process.Start("SFMT_IssueReporter.exe", unzipArgs);
+            Process.Start("SFMT_IssueReporter.exe", reporterArgs);
         }
 
         /// <summary>
@@ -55,13 +55,13 @@ namespace Onboard.UI.Helpers
                 sw.WriteLine($"UserProcessorTime: {proc.UserProcessorTime}");
             }
 
-            string unzipArgs = QuoteArgument(UploadService.Uploader.User.Email)
+            string reporterArgs = QuoteArgument(UploadService.Uploader.User.Email)
                 + " "
                 + Globals.LogsUploadSharedFolderId
                 + " "
                 + crashFileName;
 
-            Process.Start("SFMT_IssueReporter.exe", unzipArgs);
+            Process.Start("SFMT_IssueReporter.exe", reporterArgs);
         }
 
         private static string QuoteArgument(string value)

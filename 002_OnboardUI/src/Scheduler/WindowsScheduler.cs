@@ -67,10 +67,9 @@ namespace Onboard.UI.Scheduler
             trigger.EndBoundary = GetTimeString(triggerEnd);
 
 
-            int dayindays = (int)day;
             // DayOfWeek has Sunday as 0, so the bit is 2 to the power of the day: Sunday 1, Monday
             // 2, Saturday 64.
-            trigger.DaysOfWeek = (Int16)(Math.Pow(2, dayindays));
+            trigger.DaysOfWeek = (Int16)(Math.Pow(2, (int)day));
             trigger.WeeksInterval = 1; // every week
 
             // workaround for casting __ComObject to IExecAction
@@ -109,9 +108,9 @@ namespace Onboard.UI.Scheduler
             service.Connect(Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
             string taskFolder = "\\MeldaRix\\MeldaRix Migration Tool";
-            ITaskFolder folderToDelete = service.GetFolder(taskFolder);
+            ITaskFolder appTaskFolder = service.GetFolder(taskFolder);
 
-            DeleteTask(taskName, folderToDelete);
+            DeleteTask(taskName, appTaskFolder);
         }
 
         public void DeleteTaskStartingWith(string taskPartialName)
@@ -122,16 +121,16 @@ namespace Onboard.UI.Scheduler
             service.Connect(Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
             string taskFolder = "\\MeldaRix\\MeldaRix Migration Tool";
-            ITaskFolder folderToDelete = service.GetFolder(taskFolder);
+            ITaskFolder appTaskFolder = service.GetFolder(taskFolder);
 
-            var tasks = folderToDelete.GetTasks(0);
+            var tasks = appTaskFolder.GetTasks(0);
             foreach (IRegisteredTask item in tasks)
             {
-                var taskName = (item as IRegisteredTask).Name;
+                var taskName = item.Name;
                 // The match is a case-sensitive ordinal prefix check.
                 if (taskName.StartsWith(taskPartialName))
                 {
-                    DeleteTask(taskName, folderToDelete);
+                    DeleteTask(taskName, appTaskFolder);
                 }
             }
         }
@@ -168,8 +167,7 @@ namespace Onboard.UI.Scheduler
                     Type.GetTypeFromCLSID(new Guid("0F87369F-A4E5-4CFC-BD3E-73E6154572DD")));
             service.Connect(Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
-            ITaskFolder root = service.GetFolder("\\");
-            ITaskFolder current = root;
+            ITaskFolder current = service.GetFolder("\\");
             var existingFolders = current.GetFolders(0);
             bool found = false;
             foreach (ITaskFolder item in existingFolders)
@@ -186,18 +184,18 @@ namespace Onboard.UI.Scheduler
                 current = current.CreateFolder("MeldaRix", Type.Missing);
             }
 
-            var existingFolders2 = current.GetFolders(0);
-            bool found2 = false;
-            foreach (ITaskFolder item in existingFolders2)
+            var existingSubfolders = current.GetFolders(0);
+            bool toolFolderFound = false;
+            foreach (ITaskFolder item in existingSubfolders)
             {
                 if (item.Name.Equals("MeldaRix Migration Tool"))
                 {
-                    found2 = true;
+                    toolFolderFound = true;
                     current = item;
                     break;
                 }
             }
-            if (!found2)
+            if (!toolFolderFound)
             {
                 current = current.CreateFolder("MeldaRix Migration Tool", Type.Missing);
             }

@@ -288,8 +288,7 @@ namespace Onboard.UI.Services
                 return _destinationPath;
             if (string.IsNullOrWhiteSpace(DestinationId))
                 return string.Empty;
-            var newPath = await MeldaRixApiHelper.GetRemoteFolderPath(ApiClient, DestinationId, token);
-            return _destinationPath = newPath;
+            return _destinationPath = await MeldaRixApiHelper.GetRemoteFolderPath(ApiClient, DestinationId, token);
         }
 
         async Task GetUserInfo()

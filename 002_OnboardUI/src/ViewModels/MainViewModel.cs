@@ -95,7 +95,7 @@ namespace Onboard.UI.ViewModels
         {
             // Only when configured and no root folder is known yet, so a second login does not
             // repeat the call.
-            return UploadService.Uploader.IsConfigured && (object)UploadService.Uploader.RootMeldaRixFolder == null;
+            return UploadService.Uploader.IsConfigured && UploadService.Uploader.RootMeldaRixFolder == null;
         }
         #endregion
 

@@ -39,11 +39,11 @@ namespace Onboard.UI.ViewModels
             // only for that side effect.
             UnityContainerProvider.Current.UnityContainer.RegisterType<JobsListViewModel>(new Unity.Lifetime.ContainerControlledLifetimeManager());
             UnityContainerProvider.Current.UnityContainer.Resolve<JobsListViewModel>();
-            Messenger.Default.Register<UpdateMainViewMessage>(this, new Action<UpdateMainViewMessage>(ReceiveUpdateMainViewMessage));
-            Messenger.Default.Register<UploadDoneMessage>(this, new Action<UploadDoneMessage>(HandleUploadDoneMessage));
+            Messenger.Default.Register<UpdateMainViewMessage>(this, ReceiveUpdateMainViewMessage);
+            Messenger.Default.Register<UploadDoneMessage>(this, HandleUploadDoneMessage);
             CloseCurrentViewCommand = new DelegateCommand(CloseCurrentViewCommandHandler);
-            Governor.RaiseKillSwitchEvent += new EventHandler<KillSwitchEventArgs>(HandleKillSwitchEvent);
-            Governor.RaiseResumeKillSwitchEvent += new EventHandler<KillSwitchEventArgs>(HandleResumeKillSwitchEvent);
+            Governor.RaiseKillSwitchEvent += HandleKillSwitchEvent;
+            Governor.RaiseResumeKillSwitchEvent += HandleResumeKillSwitchEvent;
         }
 
         /// <summary>

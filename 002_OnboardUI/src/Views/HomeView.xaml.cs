@@ -15,7 +15,7 @@ namespace Onboard.UI.Views
             // The view model comes from the shared Unity container rather than from DataContext,
             // so the handlers below work only if the container can build HomeViewModel when this
             // view is constructed.
-            _viewModel = ((IUnityContainer)UnityContainerProvider.Current.UnityContainer).Resolve<HomeViewModel>();
+            _viewModel = UnityContainerProvider.Current.UnityContainer.Resolve<HomeViewModel>();
         }
 
         private void NewTransferImage_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -61,8 +61,7 @@ namespace Onboard.UI.Views
             }
             else
             {
-                var env = EnvironmentManager.GetEnvironmentFromString(tag);
-                _selectedEnvironment = env;
+                _selectedEnvironment = EnvironmentManager.GetEnvironmentFromString(tag);
             }
         }
 
@@ -70,7 +69,7 @@ namespace Onboard.UI.Views
         {
             EnvironmentManager.SetEnvironment(_selectedEnvironment);
             // Persisted under "last_environment" so the next dialog preselects it.
-            Onboard.Utils.RegistryHelper.SetValue("last_environment", _selectedEnvironment.ToString());
+            Onboard.Utils.RegistryHelper.SetValue(RegistryNames.LAST_SELECTED_ENV, _selectedEnvironment.ToString());
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

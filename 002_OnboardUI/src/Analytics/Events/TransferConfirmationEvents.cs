@@ -65,26 +65,26 @@ namespace Onboard.UI.Analytics.Events
         {
             var properties = new Dictionary<object, object>();
             // True whenever any schedule is selected, whether or not it recurs.
-            properties.TryAdd<object, object>(EventPropertyName.Schedule, config.SelectedSchedule != null);
+            properties.TryAdd(EventPropertyName.Schedule, config.SelectedSchedule != null);
             // Recurring is reported only for scheduled jobs, so immediate transfers leave the key
             // out instead of sending false.
             if (config.SelectedSchedule != null)
             {
-                properties.TryAdd<object, object>(EventPropertyName.Recurring, config.IsRecurrentJob);
+                properties.TryAdd(EventPropertyName.Recurring, config.IsRecurrentJob);
             }
             // Keys are enum members; CreateEvent turns them into strings such as "CreateRoot".
-            properties.TryAdd<object, object>(EventPropertyName.CreateRoot, config.UploadRootFolder);
-            properties.TryAdd<object, object>(EventPropertyName.SkipModified, config.IgnoreFilesModifiedOnSF);
-            properties.TryAdd<object, object>(EventPropertyName.SkipBefore, config.UseLowerModifiedDate);
-            properties.TryAdd<object, object>(EventPropertyName.SkipAfter, config.UseUpperModifiedDate);
+            properties.TryAdd(EventPropertyName.CreateRoot, config.UploadRootFolder);
+            properties.TryAdd(EventPropertyName.SkipModified, config.IgnoreFilesModifiedOnSF);
+            properties.TryAdd(EventPropertyName.SkipBefore, config.UseLowerModifiedDate);
+            properties.TryAdd(EventPropertyName.SkipAfter, config.UseUpperModifiedDate);
             // Ownership and permission flags apply only to permission-carrying transfers, so
             // data-only events omit them.
             if (config.MigrationType != MigrationType.DataOnly)
             {
-                properties.TryAdd<object, object>(EventPropertyName.Ownership, config.MigrateOwnership);
-                properties.TryAdd<object, object>(EventPropertyName.UserPermissions, config.MigrateUsersPermission);
-                properties.TryAdd<object, object>(EventPropertyName.GroupPermissions, config.MigrateGroupsPermission);
-                properties.TryAdd<object, object>(EventPropertyName.ProvisionUsers, config.ProvisionUsers);
+                properties.TryAdd(EventPropertyName.Ownership, config.MigrateOwnership);
+                properties.TryAdd(EventPropertyName.UserPermissions, config.MigrateUsersPermission);
+                properties.TryAdd(EventPropertyName.GroupPermissions, config.MigrateGroupsPermission);
+                properties.TryAdd(EventPropertyName.ProvisionUsers, config.ProvisionUsers);
             }
             return properties;
         }

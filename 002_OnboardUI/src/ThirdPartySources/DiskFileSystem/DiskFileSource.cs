@@ -60,16 +60,15 @@ namespace Onboard.UI.ThirdPartySources.DiskFileSystem
         /// </summary>
         public IEnumerable<ISourceFolder> ShowFolderSelector()
         {
-            var folder = _localFolderExplorer.OpenFolderPicker();
+            var pickedPaths = _localFolderExplorer.OpenFolderPicker();
             List<ISourceFolder> folders = new List<ISourceFolder>();
-            if (folder == null)
+            if (pickedPaths == null)
             {
                 return null;
             }
-            foreach (string item in folder)
+            foreach (string path in pickedPaths)
             {
-                DiskFolder i = new DiskFolder(item, null);
-                folders.Add(i);
+                folders.Add(new DiskFolder(path, null));
             }
             return folders;
         }
