@@ -158,17 +158,17 @@ namespace Onboard.UI.ViewModels
             Day = day;
             AccessSlotsList = new ObservableCollection<DaySlotInfo>();
 
-            foreach (var ai in slotsInfo)
+            foreach (var slotInfo in slotsInfo)
             {
-                if (ai.IsFullDayAccess || ai.IsNoAccess)
+                if (slotInfo.IsFullDayAccess || slotInfo.IsNoAccess)
                 {
                     AccessSlotsList.Clear();
-                    AccessSlotsList.Add(ai);
+                    AccessSlotsList.Add(slotInfo);
                     NewSlotLinkEnabled = false;
                     break;
                 }
 
-                AccessSlotsList.Add(ai);
+                AccessSlotsList.Add(slotInfo);
             }
 
             // Only kept slots are subscribed, so discarded ones never affect this day.
@@ -186,17 +186,17 @@ namespace Onboard.UI.ViewModels
             Day = day;
             AccessSlotsList = new ObservableCollection<DaySlotInfo>();
 
-            foreach (var ai in slotsInfo)
+            foreach (var slotInfo in slotsInfo)
             {
-                if (ai.IsFullDayAccess || ai.IsNoAccess)
+                if (slotInfo.IsFullDayAccess || slotInfo.IsNoAccess)
                 {
                     AccessSlotsList.Clear();
-                    AccessSlotsList.Add(ai);
+                    AccessSlotsList.Add(slotInfo);
                     NewSlotLinkEnabled = false;
                     break;
                 }
 
-                AccessSlotsList.Add(ai);
+                AccessSlotsList.Add(slotInfo);
             }
 
             foreach (var info in AccessSlotsList)
@@ -266,9 +266,9 @@ namespace Onboard.UI.ViewModels
                     NewSlotLinkEnabled = false;
                     // Every slot, including info, is unsubscribed first, and info is subscribed
                     // again below, leaving it one handler.
-                    foreach (var i in AccessSlotsList)
+                    foreach (var slot in AccessSlotsList)
                     {
-                        i.PropertyChanged -= SlotInfo_PropertyChanged;
+                        slot.PropertyChanged -= SlotInfo_PropertyChanged;
                     }
                     AccessSlotsList.Clear();
                     AccessSlotsList.Add(info);

@@ -182,9 +182,9 @@ namespace Onboard.UI.ViewModels
         private void ClearJobsCommandHandler(object param)
         {
             Logger.WriteAppLog("[ClearJobsCommandHandler] >>>").Forget();
-            int completedJobsCount = (from job in JobScheduler.Current.UploadJobs
-                                      where job.Value.UploadJobState == UploadJobState.Complete
-                                      select job).Count();
+            int completedJobsCount = (from pair in JobScheduler.Current.UploadJobs
+                                      where pair.Value.UploadJobState == UploadJobState.Complete
+                                      select pair).Count();
             int cancelledJobsCount = (from pair in JobScheduler.Current.UploadJobs
                                       where pair.Value.UploadJobState == UploadJobState.Cancelled
                                       select pair).Count();

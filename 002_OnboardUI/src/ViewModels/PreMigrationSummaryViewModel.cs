@@ -45,7 +45,7 @@ namespace Onboard.UI.ViewModels
             try
             {
 
-                await RunAnalysis_i(transferDetail, cancellationToken);
+                await RunAnalysisCore(transferDetail, cancellationToken);
             }
             catch (OperationCanceledException)
             {
@@ -64,7 +64,7 @@ namespace Onboard.UI.ViewModels
             }
         }
 
-        private static async Task RunAnalysis_i(TransferDetail transferDetail, CancellationToken cancellationToken)
+        private static async Task RunAnalysisCore(TransferDetail transferDetail, CancellationToken cancellationToken)
         {
 
             UploadService uploader = UploadService.Uploader;

@@ -59,7 +59,7 @@ namespace Onboard.UI.ViewModels
             EditScheduleDetailsCommand = new DelegateCommand(EditScheduleDetailsView);
             DeleteScheduleDetailsCommand = new DelegateCommand(DeleteCommandHandler);
 
-            Messenger.Default.Register<ShowSchedulesListMessage>(this, HandleCreateNewScheduleView);
+            Messenger.Default.Register<ShowSchedulesListMessage>(this, HandleShowSchedulesListMessage);
             Messenger.Default.Register<CreateScheduleMessage>(this, HandleCreateScheduleMessage);
 
             IsScheduleListEmpty = SchedulersInfo.Count() == 0;
@@ -81,7 +81,7 @@ namespace Onboard.UI.ViewModels
             }
         }
 
-        private void HandleCreateNewScheduleView(ShowSchedulesListMessage message)
+        private void HandleShowSchedulesListMessage(ShowSchedulesListMessage message)
         {
             ParentViewModel = message.ParentViewModel;
             ShowThisView();
@@ -201,7 +201,7 @@ namespace Onboard.UI.ViewModels
         {
             // Any job of this schedule that is Running blocks deletion. This covers more than the
             // single current upload that the edit check looks at.
-            return jobsWithThisSchedule.Where((schedule) => schedule.UploadJobState == UploadJobState.Running).Count() == 0;
+            return jobsWithThisSchedule.Where((job) => job.UploadJobState == UploadJobState.Running).Count() == 0;
         }
 
         private string GetDeleteConfirmationMessage(string scheduleName, List<UploadJob> pendingJobs)

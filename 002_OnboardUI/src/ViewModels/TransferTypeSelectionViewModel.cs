@@ -48,7 +48,7 @@ namespace Onboard.UI.ViewModels
         #region Event Handlers
 
         /// <summary>
-        /// Only the WelcomeSet state brings this view forward. All other states belong to other
+        /// Only the ChooseTransferType state brings this view forward. All other states belong to other
         /// child views.
         /// </summary>
         private void HandleTransferConfigStateUpdate(TransferConfigStateUpdateMessage message)

@@ -185,7 +185,7 @@ namespace Onboard.UI.ViewModels
             await Application.Current.Dispatcher.BeginInvoke(
             new Action(() =>
             {
-                var tmp = new FileUploadResult
+                var uploadResult = new FileUploadResult
                 {
                     Name = progressValue.FileName,
                     Path = progressValue.FilePath,
@@ -194,18 +194,18 @@ namespace Onboard.UI.ViewModels
 
                 // Each row removes itself once its file completes. The removal goes through the
                 // dispatcher because the Completed event may be raised off the UI thread.
-                tmp.Progress.Completed += () =>
+                uploadResult.Progress.Completed += () =>
                 {
                     Application.Current.Dispatcher.BeginInvoke(
                         new Action(
                             () =>
                             {
-                                Results.Remove(tmp);
+                                Results.Remove(uploadResult);
                             }));
                 };
 
                 // The newest file goes on top.
-                Results.Insert(0, tmp);
+                Results.Insert(0, uploadResult);
 
                 // When the list reaches 2000 entries, the last one is dropped, which leaves 1999
                 // shown.

@@ -88,7 +88,7 @@ namespace Onboard.UI.Controls.ViewModels
                     Folder = (Folder)folder;
                 }
                 // DisplayName must be set before SetFolderMessage, because the message embeds it.
-                DisplayName = SetLocalizedRootFolderNames();
+                DisplayName = GetLocalizedDisplayName();
 
                 SetFolderMessage();
                 if (loadChildren)
@@ -120,7 +120,7 @@ namespace Onboard.UI.Controls.ViewModels
             }
         }
 
-        private string SetLocalizedRootFolderNames()
+        private string GetLocalizedDisplayName()
         {
             // Exact, case-sensitive matches on the raw folder names.
             if (Folder.Name.Equals("Personal Folders") || Folder.Name.Equals("My Files & Folders"))

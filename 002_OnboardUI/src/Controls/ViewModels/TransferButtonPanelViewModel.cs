@@ -21,8 +21,8 @@ namespace Onboard.UI.Controls.ViewModels
     public class TransferButtonPanelViewModel : BaseViewModel
     {
         private string _errorMessage = string.Empty;
-        CancellationTokenSource _cancellationToken;
-        PauseTokenSource _pauseToken;
+        CancellationTokenSource _cancellationTokenSource;
+        PauseTokenSource _pauseTokenSource;
         private System.Windows.Threading.DispatcherTimer timer;
 
         private bool _isInProgress;
@@ -104,16 +104,16 @@ namespace Onboard.UI.Controls.ViewModels
         /// <summary>
         /// Constructor. 
         /// </summary>
-        public TransferButtonPanelViewModel(CancellationTokenSource cancellationToken, PauseTokenSource pauseToken, MessagingService messagingService)
+        public TransferButtonPanelViewModel(CancellationTokenSource cancellationTokenSource, PauseTokenSource pauseTokenSource, MessagingService messagingService)
             : base(messagingService)
         {
             _isPaused = false;
             _isKillSwitched = false; 
-            _cancellationToken = cancellationToken;
-            _pauseToken = pauseToken;
+            _cancellationTokenSource = cancellationTokenSource;
+            _pauseTokenSource = pauseTokenSource;
             // Governor receives the same token that CancelTransfer cancels, so cancelling here
             // also reaches it.
-            Governor.CancellationToken = cancellationToken.Token;
+            Governor.CancellationToken = cancellationTokenSource.Token;
             // These handlers stay attached to Governor's events with no unsubscribe, so this
             // instance is kept alive by them.
             Governor.RaiseKillSwitchEvent += HandleKillSwitchEvent;
@@ -135,17 +135,17 @@ namespace Onboard.UI.Controls.ViewModels
             Logger.WriteInfoLog("User cancelled transfer.");
             // Any pause is cleared after cancelling so a worker blocked on the pause token can
             // move on and observe the cancellation.
-            _cancellationToken.Cancel();
+            _cancellationTokenSource.Cancel();
 
-            if (_pauseToken.IsPaused)
+            if (_pauseTokenSource.IsPaused)
             {
-                _pauseToken.IsPaused = false;
+                _pauseTokenSource.IsPaused = false;
             }
         }
 
         protected bool CanCancelTransfer(object obj)
         {
-            return !_cancellationToken.IsCancellationRequested;
+            return !_cancellationTokenSource.IsCancellationRequested;
         }
 
         /// <summary>
@@ -154,14 +154,14 @@ namespace Onboard.UI.Controls.ViewModels
         /// </summary>
         protected void PauseTransfer(object obj)
         {
-            if (!_pauseToken.IsPaused)
+            if (!_pauseTokenSource.IsPaused)
             {
-                _pauseToken.IsPaused = IsPaused = true;
+                _pauseTokenSource.IsPaused = IsPaused = true;
                 _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStatus.Paused));
             }
             else
             {
-                _pauseToken.IsPaused = IsPaused = false;
+                _pauseTokenSource.IsPaused = IsPaused = false;
                 _messagingService.SendMessage(new TransferProcessMessage(TransferProcessStatus.Resumed));
             }
         }
@@ -180,7 +180,7 @@ namespace Onboard.UI.Controls.ViewModels
             IsKillSwitched = true;
             IsInProgress = false;
             // A transfer the user had already paused stays paused.
-            if (!_pauseToken.IsPaused)
+            if (!_pauseTokenSource.IsPaused)
             {
                 PauseTransfer(null);
             }
@@ -213,7 +213,7 @@ namespace Onboard.UI.Controls.ViewModels
         {
             IsKillSwitched = false;
             IsInProgress = true;
-            if (_pauseToken.IsPaused)
+            if (_pauseTokenSource.IsPaused)
             {
                 PauseTransfer(null);
             }

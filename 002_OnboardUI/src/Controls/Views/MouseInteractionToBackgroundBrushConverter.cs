@@ -6,13 +6,13 @@ using Onboard.UI.Controls.ViewModels;
 namespace Onboard.UI.Controls.Views
 {
     /// <summary>
-    /// Picks a node's hover background. _blueHoverBrush goes to folders with a FolderMessage,
-    /// _greenHoverBrush to all others, and non-node values get null.
+    /// Picks a node's hover background. _folderMessageHoverBrush goes to folders with a FolderMessage,
+    /// _hoverBrush to all others, and non-node values get null.
     /// </summary>
     public class MouseInteractionToBackgroundBrushConverter : IValueConverter
     {
-        private static SolidColorBrush _greenHoverBrush;
-        private static SolidColorBrush _blueHoverBrush;
+        private static SolidColorBrush _hoverBrush;
+        private static SolidColorBrush _folderMessageHoverBrush;
 
         public object Convert(object o, Type type, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -27,10 +27,10 @@ namespace Onboard.UI.Controls.Views
                 // Expects the node's FolderViewModel to be set already.
                 if (!String.IsNullOrEmpty(folderVm.FolderViewModel.FolderMessage))
                 {
-                    return _blueHoverBrush;
+                    return _folderMessageHoverBrush;
                 }
 
-                return _greenHoverBrush;
+                return _hoverBrush;
             }
 
             return null;
@@ -43,17 +43,17 @@ namespace Onboard.UI.Controls.Views
 
         private void AttemptBrushInitialization()
         {
-            if (_greenHoverBrush == null)
+            if (_hoverBrush == null)
             {
-                _greenHoverBrush = new SolidColorBrush
+                _hoverBrush = new SolidColorBrush
                 {
                     Color = (Color)ColorConverter.ConvertFromString("#E9F6FC")
                 };
             }
 
-            if (_blueHoverBrush == null)
+            if (_folderMessageHoverBrush == null)
             {
-                _blueHoverBrush = new SolidColorBrush
+                _folderMessageHoverBrush = new SolidColorBrush
                 {
                     Color = (Color)ColorConverter.ConvertFromString("#FFE2F3FC")
                 };
