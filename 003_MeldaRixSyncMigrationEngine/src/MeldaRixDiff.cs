@@ -86,8 +86,8 @@ namespace MeldaRix.Sync.MigrationEngine
         {
             _cancellationToken.ThrowIfCancellationRequested();
 
-            var getRemoteChildFiles = folder.GetChildFilesAsync(_cancellationToken);
-            var getRemoteChildFolders = folder.GetChildFoldersAsync(_cancellationToken);
+            var getSourceChildFiles = folder.GetChildFilesAsync(_cancellationToken);
+            var getSourceChildFolders = folder.GetChildFoldersAsync(_cancellationToken);
 
             if (sfFolder.url != null)
             {
@@ -95,33 +95,33 @@ namespace MeldaRix.Sync.MigrationEngine
                 .Select(new[] { "url", "FileName", "FileSizeBytes", "ClientModifiedDate", "CreationDate" })
                 .ExecuteAsync(_cancellationToken);
 
-                await Task.WhenAll(getSfChildren, getRemoteChildFiles, getRemoteChildFolders).ConfigureAwait(false);
+                await Task.WhenAll(getSfChildren, getSourceChildFiles, getSourceChildFolders).ConfigureAwait(false);
                 
                 var sfChildren = getSfChildren.Result.Feed;
-                var remoteFiles = getRemoteChildFiles.Result;
-                var remoteFolders = getRemoteChildFolders.Result;
+                var sourceFiles = getSourceChildFiles.Result;
+                var sourceFolders = getSourceChildFolders.Result;
 
                 // Files directly under the all-shared alias folder are never diffed. Only its
                 // subfolders are compared.
                 var fileDiff = sfFolder.url == _allSharedFolderUri ? new IFileFolderDifference[0] :
-                DiffFileList(remoteFiles, sfChildren.WhereType<File>(), folder, sfFolder);
+                DiffFileList(sourceFiles, sfChildren.WhereType<File>(), folder, sfFolder);
 
-                var folderDiff = DiffFolderList(remoteFolders, sfChildren.WhereType<Folder>(), sfFolder, folder);
+                var folderDiff = DiffFolderList(sourceFolders, sfChildren.WhereType<Folder>(), sfFolder, folder);
 
                 return fileDiff.Concat(folderDiff).ToArray();
 
             }
             else
             {
-                await Task.WhenAll(getRemoteChildFiles, getRemoteChildFolders).ConfigureAwait(false);
+                await Task.WhenAll(getSourceChildFiles, getSourceChildFolders).ConfigureAwait(false);
 
                 var sfChildren = new List<Item>();
-                var remoteFiles = getRemoteChildFiles.Result;
-                var remoteFolders = getRemoteChildFolders.Result;
+                var sourceFiles = getSourceChildFiles.Result;
+                var sourceFolders = getSourceChildFolders.Result;
 
                 var fileDiff = sfFolder.url == _allSharedFolderUri ? new IFileFolderDifference[0] :
-                DiffFileList(remoteFiles, sfChildren.WhereType<File>(), folder, sfFolder);
-                var folderDiff = DiffFolderList(remoteFolders, sfChildren.WhereType<Folder>(), sfFolder, folder);
+                DiffFileList(sourceFiles, sfChildren.WhereType<File>(), folder, sfFolder);
+                var folderDiff = DiffFolderList(sourceFolders, sfChildren.WhereType<Folder>(), sfFolder, folder);
 
                 return fileDiff.Concat(folderDiff).ToArray();
             }
@@ -134,7 +134,7 @@ namespace MeldaRix.Sync.MigrationEngine
             // Source files are matched to remote files by name. When several remote files share a
             // key, the first non-null one is used. A source file with no match gets a null remote
             // file and is treated as new.
-            return files.GroupJoin(sfFiles, RemoteFileKey, SfFileKey, (f, sff) => new { File = f, SfFile = sff.FirstOrDefault(s => s != null) })
+            return files.GroupJoin(sfFiles, SourceFileKey, SfFileKey, (f, sff) => new { File = f, SfFile = sff.FirstOrDefault(s => s != null) })
                 .Where(j => ShouldUploadFile(j.File, j.SfFile))
                 .Select(j => new NewFileDifference { SourceFile = j.File, SourceParent = parent, MeldaRixParent = meldaRixParent });
         }
@@ -170,12 +170,12 @@ namespace MeldaRix.Sync.MigrationEngine
         }
 
         private IEnumerable<IFileFolderDifference> DiffFolderList
-            (IEnumerable<ISourceFolder> folders, IEnumerable<Folder> sfFolders, Folder sfParent, ISourceFolder folder)
+            (IEnumerable<ISourceFolder> folders, IEnumerable<Folder> sfFolders, Folder sfParent, ISourceFolder parent)
         {
             // Each source folder comes out either as an existing folder to walk or as a new folder
             // to create under the remote parent. Only the first remote folder with a matching name
             // is used.
-            return folders.GroupJoin(sfFolders, RemoteFolderKey, SfFolderKey, (f, sff) => new { Folder = f, SfFolder = sff.FirstOrDefault() })
+            return folders.GroupJoin(sfFolders, SourceFolderKey, SfFolderKey, (f, sff) => new { Folder = f, SfFolder = sff.FirstOrDefault() })
                 .Select(j =>
                 {
                     if (j.SfFolder != null)
@@ -184,7 +184,7 @@ namespace MeldaRix.Sync.MigrationEngine
                         {
                             SourceFolder = j.Folder,
                             MeldaRixFolder = j.SfFolder,
-                            SourceParent = folder
+                            SourceParent = parent
                         };
                     }
                     else
@@ -198,7 +198,7 @@ namespace MeldaRix.Sync.MigrationEngine
                 });
         }
 
-        private string RemoteFileKey(ISourceFile file)
+        private string SourceFileKey(ISourceFile file)
         {
             // A leading dot is dropped, so ".profile" is matched against a remote file named
             // "profile". Only one dot is removed, so "..x" becomes ".x".
@@ -210,7 +210,7 @@ namespace MeldaRix.Sync.MigrationEngine
             return sfFile.FileName;
         }
 
-        private string RemoteFolderKey(ISourceFolder folder)
+        private string SourceFolderKey(ISourceFolder folder)
         {
             // Source folder names are converted to the remote naming rules before matching, so a
             // converted name still finds its existing remote folder.
@@ -274,7 +274,7 @@ namespace MeldaRix.Sync.MigrationEngine
 
                     using (var stream = await file.GetContent(cancellationToken))
                     {
-                        return BitConverter.ToString(await Task.FromResult(md5.ComputeHash(stream))).Replace("-", string.Empty).ToLower();
+                        return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty).ToLower();
                     }
                 }
             }

@@ -146,7 +146,7 @@ namespace MeldaRix.Sync.MigrationEngine
             _existingFolderBuffer = new BufferBlock<ExistingFolderDifference>(new DataflowBlockOptions
             {
                 CancellationToken = _cancellationToken,
-                BoundedCapacity = 20
+                BoundedCapacity = MeldaRixSyncConfig.BoundCapacityExistingFolder
             });
 
             // Bounded capacities give back-pressure: SendAsync waits while the block is full,
@@ -157,8 +157,8 @@ namespace MeldaRix.Sync.MigrationEngine
             }, new ExecutionDataflowBlockOptions
             {
                 CancellationToken = _cancellationToken,
-                MaxDegreeOfParallelism = 10,
-                BoundedCapacity = 20
+                MaxDegreeOfParallelism = MeldaRixSyncConfig.DegreeOfParallelismExistingFolder,
+                BoundedCapacity = MeldaRixSyncConfig.BoundCapacityExistingFolder
             });
 
             _existingFolderBuffer.LinkTo(_existingFolderAction, new DataflowLinkOptions { PropagateCompletion = true });
@@ -166,7 +166,7 @@ namespace MeldaRix.Sync.MigrationEngine
             _newFolderBuffer = new BufferBlock<NewFolderDifference>(new DataflowBlockOptions
             {
                 CancellationToken = _cancellationToken,
-                BoundedCapacity = 20
+                BoundedCapacity = MeldaRixSyncConfig.BoundCapacityNewFolder
             });
 
             _newFolderAction = new ActionBlock<NewFolderDifference>(
@@ -174,8 +174,8 @@ namespace MeldaRix.Sync.MigrationEngine
                 new ExecutionDataflowBlockOptions
                 {
                     CancellationToken = _cancellationToken,
-                    MaxDegreeOfParallelism = 10,
-                    BoundedCapacity = 20
+                    MaxDegreeOfParallelism = MeldaRixSyncConfig.DegreeOfParallelismNewFolder,
+                    BoundedCapacity = MeldaRixSyncConfig.BoundCapacityNewFolder
                 });
 
             _newFolderBuffer.LinkTo(_newFolderAction, new DataflowLinkOptions { PropagateCompletion = true });
@@ -183,7 +183,7 @@ namespace MeldaRix.Sync.MigrationEngine
             _fileUploadBuffer = new BufferBlock<NewFileDifference>(new DataflowBlockOptions
             {
                 CancellationToken = _cancellationToken,
-                BoundedCapacity = 50
+                BoundedCapacity = MeldaRixSyncConfig.BoundCapacityFileUpload
             });
 
             // Up to 48 uploads run at once; the buffer and action each hold up to 50 waiting
@@ -193,8 +193,8 @@ namespace MeldaRix.Sync.MigrationEngine
                 new ExecutionDataflowBlockOptions
                 {
                     CancellationToken = _cancellationToken,
-                    MaxDegreeOfParallelism = 48,
-                    BoundedCapacity = 50
+                    MaxDegreeOfParallelism = MeldaRixSyncConfig.DegreeOfParallelismFileUpload,
+                    BoundedCapacity = MeldaRixSyncConfig.BoundCapacityFileUpload
                 });
 
             _fileUploadBuffer.LinkTo(_fileUploadAction, new DataflowLinkOptions { PropagateCompletion = true });
@@ -465,8 +465,8 @@ namespace MeldaRix.Sync.MigrationEngine
             }
 
             _cancellationToken.ThrowIfCancellationRequested();
-            var childFilesAsync = await sourceFolder.GetChildFilesAsync(_cancellationToken);
-            foreach (var newItem in childFilesAsync)
+            var childFiles = await sourceFolder.GetChildFilesAsync(_cancellationToken);
+            foreach (var newItem in childFiles)
             {
                 bool isValidFile = true;
 
@@ -495,8 +495,8 @@ namespace MeldaRix.Sync.MigrationEngine
             }
 
             _cancellationToken.ThrowIfCancellationRequested();
-            var childFoldersAsync = await sourceFolder.GetChildFoldersAsync(_cancellationToken);
-            foreach (var folder in childFoldersAsync)
+            var childFolders = await sourceFolder.GetChildFoldersAsync(_cancellationToken);
+            foreach (var folder in childFolders)
             {
                 // Not awaited, because a handler that awaits room in the new-folder queue it also
                 // consumes can deadlock once all 10 workers are blocked. The count is still
@@ -850,7 +850,7 @@ namespace MeldaRix.Sync.MigrationEngine
                     }
 
                     throw error;
-                }, 10).ConfigureAwait(false);
+                }, MeldaRixSyncConfig.FolderRetryCount).ConfigureAwait(false);
 
                 // A lookup that found no existing folder returns null without throwing, so the
                 // last recorded error is thrown instead.
@@ -1058,7 +1058,7 @@ namespace MeldaRix.Sync.MigrationEngine
                     }
 
                     throw error;
-                }, 5);
+                }, MeldaRixSyncConfig.FileRetryCount);
 
                 return new SfFileSyncResult
                 {

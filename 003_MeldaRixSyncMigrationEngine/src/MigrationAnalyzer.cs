@@ -53,7 +53,7 @@ namespace MeldaRix.Sync.MigrationEngine
             }
         }
 
-        long _newRootFoldersCount;
+        long _newFoldersCount;
 
         SfUsersAndGroupsInfoProvider _sfUsersAndGroupsInfoProvider;
 
@@ -178,7 +178,7 @@ namespace MeldaRix.Sync.MigrationEngine
                 {
                     await DataflowBlock.SendAsync(_directoryFilesProcessBuffer, rootFolder, _cancellationToken).ConfigureAwait(false);
                     await DataflowBlock.SendAsync(_newFolderBuffer, rootFolder, _cancellationToken).ConfigureAwait(false);
-                    IncrementNewRootFoldersCount();
+                    IncrementNewFoldersCount();
                 }
                 else
                 {
@@ -203,14 +203,14 @@ namespace MeldaRix.Sync.MigrationEngine
             Interlocked.Decrement(ref _existingFoldersCount);
         }
 
-        void IncrementNewRootFoldersCount()
+        void IncrementNewFoldersCount()
         {
-            Interlocked.Increment(ref _newRootFoldersCount);
+            Interlocked.Increment(ref _newFoldersCount);
         }
 
-        void DecrementNewRootFoldersCount()
+        void DecrementNewFoldersCount()
         {
-            Interlocked.Decrement(ref _newRootFoldersCount);
+            Interlocked.Decrement(ref _newFoldersCount);
         }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace MeldaRix.Sync.MigrationEngine
                 {
                     await DataflowBlock.SendAsync(_directoryFilesProcessBuffer, newFolder.SourceFolder, _cancellationToken).ConfigureAwait(false);
                     await DataflowBlock.SendAsync(_newFolderBuffer, newFolder.SourceFolder, _cancellationToken).ConfigureAwait(false);
-                    IncrementNewRootFoldersCount();
+                    IncrementNewFoldersCount();
                     _cancellationToken.ThrowIfCancellationRequested();
                 }
             }
@@ -310,7 +310,7 @@ namespace MeldaRix.Sync.MigrationEngine
             }
             finally
             {
-                DecrementNewRootFoldersCount();
+                DecrementNewFoldersCount();
             }
 
             _cancellationToken.ThrowIfCancellationRequested();
@@ -423,7 +423,7 @@ namespace MeldaRix.Sync.MigrationEngine
         {
             try
             {
-                AnalyzeFile_i(file);
+                AnalyzeFileCore(file);
             }
             catch (Exception e)
             {
@@ -431,7 +431,7 @@ namespace MeldaRix.Sync.MigrationEngine
             }
         }
 
-        void AnalyzeFile_i(ISourceFile file)
+        void AnalyzeFileCore(ISourceFile file)
         {
 
             // Ignored extensions are still recorded as file types but add nothing to the file
