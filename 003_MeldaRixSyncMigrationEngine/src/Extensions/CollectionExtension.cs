@@ -58,13 +58,13 @@ namespace MeldaRix.Sync.MigrationEngine.Extensions
         /// The token is checked before each element, so cancellation stops the enumeration at the
         /// next element.
         /// </summary>
-        public static IEnumerable<T> WithCancellation<T>(this IEnumerable<T> item, CancellationToken cancellation)
+        public static IEnumerable<T> WithCancellation<T>(this IEnumerable<T> source, CancellationToken cancellation)
         {
-            foreach (var color in item)
+            foreach (var element in source)
             {
                 cancellation.ThrowIfCancellationRequested();
 
-                yield return color;
+                yield return element;
             }
         }
     }

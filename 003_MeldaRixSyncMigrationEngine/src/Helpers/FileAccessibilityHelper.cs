@@ -65,9 +65,8 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
                 return false;
             }
 
-            foreach (object obj in rules)
+            foreach (FileSystemAccessRule rule in rules)
             {
-                FileSystemAccessRule rule = (FileSystemAccessRule)obj;
                 if (rule.AccessControlType == AccessControlType.Deny)
                 {
                     return false;

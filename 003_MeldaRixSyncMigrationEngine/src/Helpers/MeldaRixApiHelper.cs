@@ -31,8 +31,7 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
 
             // GetResponse throws WebException on non-success status codes.
             var response = (HttpWebResponse)request.GetResponse();
-            var responseStream = new StreamReader(response.GetResponseStream());
-            return responseStream;
+            return new StreamReader(response.GetResponseStream());
         }
 
         /// <summary>
@@ -42,26 +41,26 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
         public static void FillMeldaRixGroupsInfoGuid(List<SfUsersGroupInfo> groupInfolist, ThrottledMeldaRixClient sfClient)
         {
             groupInfolist.Clear();
-            var responseStream = MakeRESTCall(sfClient, "/ActiveDirectory/Groups", "GET");
+            var responseReader = MakeRESTCall(sfClient, "/ActiveDirectory/Groups", "GET");
 
             // Dynamic access means a missing JSON field only fails at runtime inside the loop.
             // Disposing the reader also releases the HTTP response.
-            dynamic obj;
-            using (responseStream)
+            dynamic responseJson;
+            using (responseReader)
             {
-                obj = Newtonsoft.Json.JsonConvert.DeserializeObject(responseStream.ReadToEnd());
+                responseJson = Newtonsoft.Json.JsonConvert.DeserializeObject(responseReader.ReadToEnd());
             }
-            //myData is a generic IEnumerable (backed by a JArray object)
+            //adGroups is a generic IEnumerable (backed by a JArray object)
 
-            var myData = obj.value;
-            foreach (var data in myData)
+            var adGroups = responseJson.value;
+            foreach (var adGroup in adGroups)
             {
                 groupInfolist.Add(new SfUsersGroupInfo()
                 {
-                    Name = (string)data.Group.Name,
-                    Guid = (string)data.ADGuid,
-                    Id = (string)data.Id,
-                    Url = (Uri)data.url
+                    Name = (string)adGroup.Group.Name,
+                    Guid = (string)adGroup.ADGuid,
+                    Id = (string)adGroup.Id,
+                    Url = (Uri)adGroup.url
                 });
             }
         }

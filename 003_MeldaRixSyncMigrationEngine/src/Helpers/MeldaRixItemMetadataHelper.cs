@@ -14,7 +14,7 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
     /// </summary>
     public static class MeldaRixItemMetadataHelper
     {
-        public static async Task SendMetadataToMeldarixAsync(IMeldaRixClient meldaRixApiClient, string fileOrFolderPath, System.Uri sfFolderUrl, bool isFolder, CancellationToken cancellationToken)
+        public static async Task SendMetadataToMeldarixAsync(IMeldaRixClient meldaRixApiClient, string fileOrFolderPath, System.Uri sfItemUrl, bool isFolder, CancellationToken cancellationToken)
         {
             // Directory.GetAccessControl is used for files as well as folders, so the ACL read
             // does not depend on isFolder.
@@ -29,7 +29,7 @@ namespace MeldaRix.Sync.MigrationEngine.Helpers
             folderMetadataMap.Add("CreationTime", isFolder ? System.IO.Directory.GetCreationTime(fileOrFolderPath).ToString() : System.IO.File.GetCreationTime(fileOrFolderPath).ToString());
 
             // Call the MeldaRix api to update custom metadata against the item using the map
-            await MeldaRixApiHelper.SendMetadataToMeldarixAsync(meldaRixApiClient, sfFolderUrl, folderMetadataMap, cancellationToken);
+            await MeldaRixApiHelper.SendMetadataToMeldarixAsync(meldaRixApiClient, sfItemUrl, folderMetadataMap, cancellationToken);
         }
     }
 }

@@ -221,20 +221,20 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
 
         private async Task<Uri> GetDestinationSharedFolders()
         {
-            var sharedRootFolder = await _meldaRixClient.Users.GetTopFolders().ExecuteAsync(_cancellationToken);
-            Uri ControledSFUri = null;
-            foreach (var item in sharedRootFolder.Feed)
+            var topFolders = await _meldaRixClient.Users.GetTopFolders().ExecuteAsync(_cancellationToken);
+            Uri sharedFoldersUri = null;
+            foreach (var item in topFolders.Feed)
             {
                 // Every top folder whose URL contains "allshared" is fetched; if several match,
                 // the last wins, and null is returned if none match.
                 if (item.url.ToString().Contains("allshared"))
                 {
 
-                    var ControledSF = await _meldaRixClient.Items.Get(item.url).ExecuteAsync() as Folder;
-                    ControledSFUri = ControledSF.url;
+                    var sharedFolders = await _meldaRixClient.Items.Get(item.url).ExecuteAsync() as Folder;
+                    sharedFoldersUri = sharedFolders.url;
                 }
             }
-            return ControledSFUri;
+            return sharedFoldersUri;
         }
 
         async Task<bool> AnalyseFolderWithPermission(TransferInfo userAccountInfo)
@@ -335,15 +335,15 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
         async Task<Uri> GetOwnerRootFolderUri(string ownerEmailId)
         {
             // Uses a token that is never cancelled, so this lookup ignores the run's cancellation.
-            var user = await _sfUsersAndGroupsInfoProvider.GetMeldaRixUserAsync(ownerEmailId, new CancellationToken(false));
+            var user = await _sfUsersAndGroupsInfoProvider.GetMeldaRixUserAsync(ownerEmailId, CancellationToken.None);
             if (user == null)
             {
                 return null;
             }
 
             // The user's own personal folder among the user's top folders.
-            var item = await _meldaRixClient.Users.GetTopFolders(user.url).ExecuteAsync();
-            return item.Feed.WhereType<Folder>().FirstOrDefault(f => f.Info?.IsAHomeFolder == true)?.url;
+            var topFolders = await _meldaRixClient.Users.GetTopFolders(user.url).ExecuteAsync();
+            return topFolders.Feed.WhereType<Folder>().FirstOrDefault(f => f.Info?.IsAHomeFolder == true)?.url;
         }
 
         /// <summary>

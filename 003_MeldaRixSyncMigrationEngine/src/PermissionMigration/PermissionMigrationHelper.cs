@@ -119,7 +119,7 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
                 try
                 {
 
-                    var res = await apiClient.AccessControls.CreateByItem(meldaRixFolderUri, accessControl, false,
+                    await apiClient.AccessControls.CreateByItem(meldaRixFolderUri, accessControl, false,
                         false).ExecuteAsync(cancellationToken);
                 }
                 catch (Exception ex) when (!(ex is OperationCanceledException))
@@ -208,13 +208,13 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
             //groups
             if (groupsPermissionInfoList != null && groupsPermissionInfoList.Count() != 0)
             {
-                foreach (var otherGroups in groupsPermissionInfoList)
+                foreach (var groupInfo in groupsPermissionInfoList)
                 {
                     folderPermissionInfo.Groups.Add(new FolderGroupInfo
                     {
-                        SourceId = otherGroups.SourceId,
-                        GroupGuid = otherGroups.GroupGuid,
-                        Permission = otherGroups.Permission
+                        SourceId = groupInfo.SourceId,
+                        GroupGuid = groupInfo.GroupGuid,
+                        Permission = groupInfo.Permission
                     });
                 }
             }
@@ -257,7 +257,7 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
         /// </summary>
         private static async Task FillMeldaRixInfoForUser(FolderUserInfo folderUserInfo, CancellationToken cancellationToken)
         {
-            var sfUser = await SfUsersAndGroupsInfoProvider.GetMeldaRixUserAsync((folderUserInfo.EmailId != "") ? folderUserInfo.EmailId : "", cancellationToken);
+            var sfUser = await SfUsersAndGroupsInfoProvider.GetMeldaRixUserAsync(folderUserInfo.EmailId, cancellationToken);
             
             if (sfUser != null)
             {

@@ -154,7 +154,7 @@ namespace MeldaRix.Sync.MigrationEngine.PermissionMigration
                 await AnalyseAllFoldersWithPermission();
             });
 
-            for (short folderMigrationTasks = 0; folderMigrationTasks < PERMISSION_MIGRATION_NUMTHREADS; folderMigrationTasks++)
+            for (short i = 0; i < PERMISSION_MIGRATION_NUMTHREADS; i++)
             {
                 tasks.Add(Task.Run(async () =>
                 {
